@@ -9,7 +9,7 @@ public class AssetDataLevels : IAssetDataObject
   /// Returns the first level whose SceneID equals the object's scene build index, or null if none
   /// does; if two levels share a scene, dictionary order decides which wins.
   /// </summary>
-  public (LevelID, AreaID)? GetLevelDataForGameObject( GameObject gameObject )
+  public (LevelID level, AreaID area)? GetLevelDataForGameObject( GameObject gameObject )
   {
     // An object in no loaded build scene gets -1 here, so it matches any level left at the default
     // SceneID of -1.

@@ -1,5 +1,5 @@
-using JSDK.Events;
-using JSDK.Misc;
+using JALVONEX.Events;
+using JALVONEX.Misc;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -60,6 +60,16 @@ public class CameraAnchorZone : MonoBehaviour
     CameraManager.Get().OnPlayerLeftAnchorZone( this );
   }
 
+  void OnTriggerEnter2D( Collider2D other )
+  {
+    if ( other.CompareTag( "Player" ) ) OnZoneEnter( other.gameObject );
+  }
+
+  void OnTriggerExit2D( Collider2D other )
+  {
+    if ( other.CompareTag( "Player" ) ) OnZoneExit( other.gameObject );
+  }
+
   /// <summary>
   /// Half of the larger side, a radius-like size for a zone that may not be square.
   /// </summary>

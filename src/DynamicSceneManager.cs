@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Debug = UnityEngine.Debug;
 using System.Diagnostics;
-using JSDK.Events;
+using JALVONEX.Events;
 using Bravibex;
 using Stopwatch = System.Diagnostics.Stopwatch;
 

@@ -1,4 +1,4 @@
-using JSDK.Events;
+using JALVONEX.Events;
 using System.Collections;
 using UnityEngine;
 

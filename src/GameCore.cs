@@ -1,5 +1,5 @@
-using JSDK.Events;
-using JSDK.Misc;
+using JALVONEX.Events;
+using JALVONEX.Misc;
 using System;
 using System.Collections;
 using System.IO;
@@ -153,6 +153,7 @@ public class GameCore : MonoBehaviour
 
     private void HandleInputPause(InputAction.CallbackContext context)
     {
+        SetPaused(!m_Paused);
     }
 
     //TIME---------------------------------

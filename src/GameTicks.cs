@@ -1,5 +1,6 @@
 using UnityEngine;
-using Bravibex.Serializer;
+using Bravibex;
+using static Bravibex.Serializer;
 
 // Value type wrapper
 // Don't reuse types, be sure to show all used datatype information

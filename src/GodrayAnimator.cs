@@ -1,4 +1,4 @@
-using JSDK.Misc;
+using JALVONEX.Misc;
 
 using UnityEngine;
 using UnityEngine.Experimental.Rendering.LWRP;

@@ -1,4 +1,4 @@
-using JSDK.Misc;
+using JALVONEX.Misc;
 using TMPro;
 using UnityEngine;
 

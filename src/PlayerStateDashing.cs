@@ -18,7 +18,7 @@ public class PlayerStateDashing : BasePlayerState
 
         // A jump ends the dash except during a void dash, and uses buffered jumps so an early
         // press still counts.
-        if (!m_Player.IsVoidDashing() && m_Player.CheckJump(forceBufferedJumps: true))
+        if (!m_Player.IsVoidDashing() && m_Player.CheckJump(currentlyDashing: true))
         {
             stateChange = true;
         }

@@ -25,7 +25,7 @@ public class PlayerStateDefault : BasePlayerState
         
         m_Player.ApplyResistance();
         
-        m_Player.CheckJump(forceBufferedJumps: false);
+        m_Player.CheckJump(currentlyDashing: false);
 
         var desiredMove = m_Player.CalculateDesiredMove();
         // Movement below Epsilon on both axes is not applied.

@@ -1,4 +1,3 @@
-using JSDK.Utility;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
