@@ -95,7 +95,7 @@ public static class DebugDrawingInterface
     /// <summary>
     /// Drops the one-frame shapes; the render component calls it at the end of each frame.
     /// </summary>
-    public static void EndFrame()
+    internal static void EndFrame()
     {
         s_Shapes.RemoveAll(shape => shape.OneFrame);
     }

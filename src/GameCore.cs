@@ -228,7 +228,7 @@ public class GameCore : MonoBehaviour
     //MUSIC--------------------------------------
     private void InitializeMusic()
     {
-
+        SoundManager.Get().RegisterSoundRoot(GetComponent<AudioSource>());
     }
 
     //MANAGER STUFF--------------------------------------
@@ -364,7 +364,7 @@ public class GameCore : MonoBehaviour
     }
 
     //SERIALIZATION--------------------------------------    
-    private static string saveGameRelativePath = "SaveGame.txt";
+    private static string saveGameRelativePath = "/SaveGame.txt";
     private bool m_IsSerializing = false;
 
     public bool IsSerializing()

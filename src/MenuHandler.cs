@@ -84,8 +84,10 @@ public class MenuHandler : MonoBehaviour
         StartCoroutine(C_FadeMenuOption(MenuOption.ArcadeMode, FadeMode.Out, true, false));
     }
 
-    private void Start()
+    private System.Collections.IEnumerator Start()
     {
+        // The menu scene loads before GameCore makes the statistic manager.
+        yield return new WaitUntil(() => StatisticManager.Get() != null);
         MenuUserName.text = StatisticManager.Get().GetUserName();
     }
 

@@ -40,20 +40,26 @@ public class ParallaxManager : IManager
     {
         Camera camera = Camera.main;
         PlayerController player = PlayerManager.Get()?.GetPlayerController();
-        if (camera == null || player == null)
+        if (camera == null || player == null || m_LayerRoot == null)
         {
             return;
         }
 
-        // The area is the first whose bounds hold the player; outside all of them nothing shows.
-        var data = AssetManager.GetAssetData<AssetDataCamera>();
+        // The area is the first whose bounds hold the player, else that of the player's current
+        // spawn point.
+        var layerDictionary = AssetManager.GetAssetData<AssetDataCamera>()._ParallaxLayerDictionary;
         AssetDataCamera.ParallaxAreaData area = null;
         for (int i = 0; i < (int)AreaID.Count && area == null; ++i)
         {
-            if (data._ParallaxLayerDictionary.TryGetValue((AreaID)i, out var areaData) && areaData.generated_AreaBoundsForParallax.Contains((Vector2)player.transform.position))
+            if (layerDictionary.TryGetValue((AreaID)i, out var areaData) && areaData.generated_AreaBoundsForParallax.Contains((Vector2)player.transform.position))
             {
                 area = areaData;
             }
+        }
+        PlayerSpawnPoint spawnPoint = PlayerManager.Get().GetCurrentPlayerSpawnPoint();
+        if (area == null && spawnPoint != null)
+        {
+            layerDictionary.TryGetValue(spawnPoint._AreaID, out area);
         }
 
         Vector2 cameraPosition = camera.transform.position;

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using JALVONEX.Events;
 using Bravibex;
@@ -123,6 +124,12 @@ public class PlayerManager : IManager
 
     public override void Tick()
     {
+        // A start level without the asked spawn point leaves the game without a player.
+        if (m_PlayerController == null)
+        {
+            return;
+        }
+
         if (m_GameState == GameState.Menu)
         {
             TickMenu();
@@ -180,7 +187,7 @@ public class PlayerManager : IManager
     public void OnIntroCutsceneFinished()
     {
         m_PlayerController.SetVisible(true);
-        StartGameplay();
+        StartGameplay(m_CurrentPlayerSpawnPoint._AreaID);
     }
     #endregion
 
@@ -198,13 +205,13 @@ public class PlayerManager : IManager
         m_MenuHandler.StartGameSequence();
     }
 
-    private void StartGameplay()
+    private void StartGameplay(AreaID area)
     {
         m_GameState = GameState.Gameplay;
         AcceptPlayerInput = true;
 
         EventManager.Get().FireEvent(new GameplayStartedEvent());
-        SoundManager.Get().FitSoundToArea(m_CurrentPlayerSpawnPoint._AreaID);
+        SoundManager.Get().FitSoundToArea(area);
     }
     #endregion
 
@@ -224,14 +231,15 @@ public class PlayerManager : IManager
 
         if (e.StartGameFromLevel)
         {
+            var levelData = AssetManager.GetAssetData<AssetDataLevels>();
             // The intro level starts in the menu, which waits for its confirm button.
-            if (e.Level == AssetManager.GetAssetData<AssetDataLevels>().LevelWithIntroCutscene)
+            if (e.Level == levelData.LevelWithIntroCutscene)
             {
-                m_MenuHandler = Object.FindObjectsOfType<MenuHandler>()[0];
+                m_MenuHandler = Object.FindObjectsOfType<MenuHandler>().FirstOrDefault();
             }
             else
             {
-                StartGameplay();
+                StartGameplay(levelData._LevelDataDictionary[e.Level].Area);
             }
         }
 
@@ -240,6 +248,8 @@ public class PlayerManager : IManager
             m_CurrentPlayerSpawnPoint = playerSpawnPoints.Find((spawnPoint) => spawnPoint.Index == m_SpawnPlayerAtAfterLoad.Value.Index);
             m_SpawnPlayerAtAfterLoad = null;
             m_PlayerController.Reset(m_CurrentPlayerSpawnPoint.transform.position);
+            // Replaces the move still pending from the last tick, which would carry the player back.
+            m_PlayerController.Rigidbody.MovePosition(m_CurrentPlayerSpawnPoint.transform.position);
         }
     }
 

@@ -35,7 +35,14 @@ public class ScriptingConsoleComponent : MonoBehaviour
         }
 
         m_SentCommands.Add(text);
-        ScriptingManager.Get().CallScriptString(text);
+        try
+        {
+            ScriptingManager.Get().CallScriptString(text);
+        }
+        catch (MoonSharp.Interpreter.InterpreterException e)
+        {
+            Debug.LogError(e.DecoratedMessage);
+        }
 
         TextField.text = "";
         PhysicsManager.Get().SetPhysicsSimulationPaused(false);

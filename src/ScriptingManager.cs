@@ -17,6 +17,7 @@ public class ScriptingManager : IManager
     public override void Initialize()
     {
         LuaInterface.Initialize();
+        LuaInterface.RunScriptFile(AssetManager.GetAssetData<AssetDataScripting>().StartUpFileName);
     }
 
     public override void Uninitialize()

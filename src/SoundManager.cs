@@ -115,9 +115,7 @@ public class SoundManager : IManager
             yield return new WaitForSeconds(audioSource.clip.length - audioSource.time);
         }
 
-        // Random.Range with ints excludes the maximum, so the last clip in the list is never
-        // picked, e.g. three clips give index 0 or 1.
-        audioSource.clip = audioEntry.Clips[Random.Range(0, audioEntry.Clips.Count - 1)];
+        audioSource.clip = audioEntry.Clips[Random.Range(0, audioEntry.Clips.Count)];
         audioSource.loop = true;
         audioSource.Play();
     }
@@ -141,9 +139,8 @@ public class SoundManager : IManager
             case SoundEvents.FX_Event_ExitVoidBlob_OnReset:
                 EndSpecialSoundVoidBlobUnity(e.Object, false);
                 return;
-            // Stop_BGM calls DisableMusic, which fires this same event again.
             case SoundEvents.Stop_BGM:
-                DisableMusic();
+                m_SoundRoot.Stop();
                 return;
             default:
                 PlaySoundOneshotUnity(e.Sound, e.Object);
@@ -168,7 +165,7 @@ public class SoundManager : IManager
             return;
         }
 
-        var clip = entry.Clips[Random.Range(0, entry.Clips.Count - 1)];
+        var clip = entry.Clips[Random.Range(0, entry.Clips.Count)];
         // Unlike the special cases, this path does not add a missing AudioSource.
         gameObject.GetComponent<AudioSource>().PlayOneShot(clip);
     }
@@ -192,8 +189,8 @@ public class SoundManager : IManager
             return;
         }
 
-        var playBeginClip = beginClip.Clips[Random.Range(0, beginClip.Clips.Count - 1)];
-        var loopClipSelected  = loopClip.Clips[  Random.Range(0,  loopClip.Clips.Count - 1)];
+        var playBeginClip = beginClip.Clips[Random.Range(0, beginClip.Clips.Count)];
+        var loopClipSelected  = loopClip.Clips[  Random.Range(0,  loopClip.Clips.Count)];
 
         GameCore.Get().StartCoroutine(C_PlayOnceSwitchSoundAndPlayLooped(audioSource, playBeginClip, loopClipSelected));
     }
@@ -252,8 +249,8 @@ public class SoundManager : IManager
             return;
         }
 
-        var playBeginClip = beginClip.Clips[Random.Range(0, beginClip.Clips.Count - 1)];
-        var loopClipSelected  = loopClip.Clips[  Random.Range(0,  loopClip.Clips.Count - 1)];
+        var playBeginClip = beginClip.Clips[Random.Range(0, beginClip.Clips.Count)];
+        var loopClipSelected  = loopClip.Clips[  Random.Range(0,  loopClip.Clips.Count)];
 
         GameCore.Get().StartCoroutine(C_PlayOnceSwitchSoundAndPlayLooped(audioSource, playBeginClip, loopClipSelected));
     }
@@ -279,7 +276,7 @@ public class SoundManager : IManager
             return;
         }
 
-        var clip = endClip.Clips[Random.Range(0, endClip.Clips.Count - 1)];
+        var clip = endClip.Clips[Random.Range(0, endClip.Clips.Count)];
         audioSource.PlayOneShot(clip);
     }
 

@@ -22,6 +22,8 @@ public static class GameBoot
         string dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dataPath);
         Application.SetPersistentDataPath(dataPath);
+        GameCore.s_StartFromLevel_Overwrite = null;
+        GameCore.s_StartFromLevelSpawnPointID_Overwrite = 0;
         beforeStart?.Invoke();
         GameCore core = MetaScene.Build();
         RunUntil(() =>

@@ -22,8 +22,6 @@ public class StatServer
     private readonly object m_Lock = new object();
     private int m_NextUserID = 1;
 
-    /// <summary>File name (e.g. "RequestUID.php") to a fixed 200 answer, to try the game's handling of other forms.</summary>
-    public Dictionary<string, string> FixedAnswers { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
     /// <summary>Receives one line per request when set (the program prints them).</summary>
     public Action<string> Log { get; set; }
 
@@ -134,10 +132,6 @@ public class StatServer
         }
         Log?.Invoke(requestLine[0] + " " + target);
 
-        if (FixedAnswers.TryGetValue(file, out string fixedAnswer))
-        {
-            return fixedAnswer;
-        }
         switch (file.ToLowerInvariant())
         {
             case "requestuid.php":

@@ -270,6 +270,7 @@ namespace UnityEngine
                 Debug.LogException(e.InnerException ?? e);
                 return null;
             }
+            SerializedFields.FillNulls(obj);
             obj.name = spec.Value<string>("name") ?? "";
             Register(obj, true);
             return obj;

@@ -258,6 +258,7 @@ namespace UnityEngine
                 Component.t_PendingOwner = null;
             }
             component.m_GameObject = this;
+            SerializedFields.FillNulls(component);
             m_Components.Add(component);
             if (component is MonoBehaviour mb)
             {

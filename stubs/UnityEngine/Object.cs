@@ -158,6 +158,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+            SerializedFields.FillNulls(so);
             so.Internal_SendCreated();
             return so;
         }

@@ -81,6 +81,26 @@ namespace UnityEngine
             }
             return t.Assembly == typeof(Object).Assembly || t.IsDefined(typeof(SerializableAttribute), false);
         }
+
+        // As Unity's serializer does for a new component or asset: a null serialized field of a serializable class,
+        // array or list type gets an empty instance (nested ones too, a few levels deep).
+        internal static void FillNulls(object target, int depth = 0)
+        {
+            foreach (FieldInfo f in Get(target.GetType()))
+            {
+                Type t = f.FieldType;
+                if (depth > 6 || t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || f.GetValue(target) != null)
+                {
+                    continue;
+                }
+                object value = t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true) : null;
+                if (value != null)
+                {
+                    f.SetValue(target, value);
+                    FillNulls(value, depth + 1);
+                }
+            }
+        }
     }
 
     // Newtonsoft contract: [Serializable] game classes/structs are read by Unity's field rule (private [SerializeField] too).
