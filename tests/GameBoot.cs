@@ -50,6 +50,24 @@ public static class GameBoot
         throw new TimeoutException("condition not reached after " + maxFrames + " frames");
     }
 
+    /// <summary>
+    /// Advances frames until the condition holds, giving a web request time to be answered between
+    /// them; fails after ten seconds.
+    /// </summary>
+    public static void RunUntilAnswered(Func<bool> condition)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (clock.Elapsed.TotalSeconds > 10)
+            {
+                throw new TimeoutException("no answer after 10 s");
+            }
+            EngineLoop.Step();
+            System.Threading.Thread.Sleep(2);
+        }
+    }
+
     public static void Run(int frames)
     {
         for (int i = 0; i < frames; ++i)

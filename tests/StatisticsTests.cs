@@ -118,7 +118,7 @@ public class StatisticsTests : IDisposable
 
     private IReadOnlyDictionary<string, string> WaitForRun(int count)
     {
-        GameBoot.RunUntil(() => m_Server.Runs.Count >= count, 6000);
+        GameBoot.RunUntilAnswered(() => m_Server.Runs.Count >= count);
         return m_Server.Runs[count - 1];
     }
 
@@ -135,7 +135,7 @@ public class StatisticsTests : IDisposable
         Assert.Equal("Unnamed", m_Menu.MenuUserName.text);
         m_Menu.MenuUserName.text = "Ada";
         m_Menu.SubmitUserName();
-        GameBoot.RunUntil(() => PlayerPrefs.GetInt("userID", -1) != -1, 6000);
+        GameBoot.RunUntilAnswered(() => PlayerPrefs.GetInt("userID", -1) != -1);
         Assert.Equal(1, PlayerPrefs.GetInt("userID"));
 
         Boot(dataPath: dataPath);
@@ -162,12 +162,12 @@ public class StatisticsTests : IDisposable
             client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 7\r\nConnection: close\r\n\r\nwelcome"));
         });
         Boot("http://127.0.0.1:" + ((IPEndPoint)wrong.LocalEndpoint).Port);
-        GameBoot.RunUntil(() => Logged("Requested answer is in wrong format: welcome") > 0, 6000);
+        GameBoot.RunUntilAnswered(() => Logged("Requested answer is in wrong format: welcome") > 0);
         wrong.Stop();
         Assert.Equal(-1, PlayerPrefs.GetInt("userID", 0));
 
         Boot("http://127.0.0.1:9");
-        GameBoot.RunUntil(() => Logged("Error trying to get request UID") > 0, 6000);
+        GameBoot.RunUntilAnswered(() => Logged("Error trying to get request UID") > 0);
         Assert.Equal(-1, PlayerPrefs.GetInt("userID", 0));
     }
 
@@ -224,7 +224,7 @@ public class StatisticsTests : IDisposable
         GameBoot.Run(5);
         Assert.Equal(new[] { true, true, false }, ActiveContexts);
         Assert.InRange(m_Menu.MenuContextLeaderboard.alpha, 0.1f, 0.9f);
-        GameBoot.RunUntil(() => m_Menu.LeaderboardEntryComponents[0].TextRank.text != "" && !ActiveContexts[0], 6000);
+        GameBoot.RunUntilAnswered(() => m_Menu.LeaderboardEntryComponents[0].TextRank.text != "" && !ActiveContexts[0]);
         Assert.Equal("1,Faster,1,00:00:01;2,Fast,2,00:00:01;3,Slow,0,00:00:03;4,/,/,/;5,/,/,/", Rows);
         m_Menu.SetMenuOption(Option.Controls);
         GameBoot.Run(30);
@@ -235,16 +235,16 @@ public class StatisticsTests : IDisposable
         Assert.Equal(new[] { "GET Leaderboard.php" }, m_Server.Requests.Skip(requests).Where(r => r.StartsWith("GET")));
 
         m_Menu.DecrementLeaderboardPage();
-        GameBoot.RunUntil(() => Rows.StartsWith("21"), 6000);
+        GameBoot.RunUntilAnswered(() => Rows.StartsWith("21"));
         Assert.Equal("21,/,/,/;22,/,/,/;23,/,/,/;24,/,/,/;25,/,/,/", Rows);
         m_Menu.IncrementLeaderboardPage();
-        GameBoot.RunUntil(() => Rows.StartsWith("1,Faster"), 6000);
+        GameBoot.RunUntilAnswered(() => Rows.StartsWith("1,Faster"));
         m_Menu.IncrementLeaderboardPage();
-        GameBoot.RunUntil(() => Rows.StartsWith("6"), 6000);
+        GameBoot.RunUntilAnswered(() => Rows.StartsWith("6"));
 
         m_Server.Stop();
         m_Menu.DecrementLeaderboardPage();
-        GameBoot.RunUntil(() => Logged("Error trying to get leaderboard data") > 0, 6000);
+        GameBoot.RunUntilAnswered(() => Logged("Error trying to get leaderboard data") > 0);
         Assert.Equal("1,/,/,/;2,/,/,/;3,/,/,/;4,/,/,/;5,/,/,/", Rows);
     }
 
@@ -259,14 +259,14 @@ public class StatisticsTests : IDisposable
         StartGameplay(Option.NormalMode);
         Application.Quit();
         Assert.False(Application.HasQuit);
-        GameBoot.RunUntil(() => Application.HasQuit, 6000);
+        GameBoot.RunUntilAnswered(() => Application.HasQuit);
         Assert.Equal(1, Logged("Data successfully uploaded"));
         Assert.Equal("0", WaitForRun(1)["is_completed"]);
 
         Boot();
         StartGameplay(Option.NormalMode);
         EventManager.Get().FireEvent(new GameplayEndedEvent());
-        GameBoot.RunUntil(() => Logged("Data successfully uploaded") == 2, 6000);
+        GameBoot.RunUntilAnswered(() => Logged("Data successfully uploaded") == 2);
         Application.Quit();
         Assert.True(Application.HasQuit);
         Assert.Equal(2, m_Server.Runs.Count);

@@ -583,11 +583,6 @@ namespace UnityEngine
             get { return m_Text; }
         }
 
-        public byte[] bytes
-        {
-            get { return System.Text.Encoding.UTF8.GetBytes(m_Text); }
-        }
-
         public override string ToString()
         {
             return m_Text;
@@ -608,16 +603,6 @@ namespace UnityEngine
 
         public static Object Load(string path)
         {
-            return Load(path, typeof(Object));
-        }
-
-        public static T Load<T>(string path) where T : Object
-        {
-            return Load(path, typeof(T)) as T;
-        }
-
-        public static Object Load(string path, Type systemTypeInstance)
-        {
             string full = Path.Combine(Root, path.Replace('/', Path.DirectorySeparatorChar));
             string directory = Path.GetDirectoryName(full);
             if (!Directory.Exists(directory))
@@ -627,9 +612,9 @@ namespace UnityEngine
             foreach (string extension in s_TextExtensions)
             {
                 string file = full + extension;
-                if (File.Exists(file) && LoadText(file) is TextAsset asset && systemTypeInstance.IsInstanceOfType(asset))
+                if (File.Exists(file))
                 {
-                    return asset;
+                    return LoadText(file);
                 }
             }
             return null;
@@ -652,11 +637,6 @@ namespace UnityEngine
                 }
             }
             return result.ToArray();
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            return Array.ConvertAll(LoadAll(path, typeof(T)), o => (T)o);
         }
 
         public static void UnloadAsset(Object assetToUnload)

@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-    /// <summary>A placeholder clip: a name and a length in seconds (settable so asset bundles can give it).</summary>
+    // A placeholder clip: a name and a length in seconds (settable so asset bundles can give it).
     public class AudioClip : Object
     {
         [SerializeField] private float m_Length;
@@ -17,27 +17,23 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>
-    /// Plays nothing but keeps what a source does: <see cref="isPlaying"/> turns true on Play and <see cref="time"/>
-    /// advances by Time.deltaTime each frame (times the pitch); at the clip's end it wraps when <see cref="loop"/> is
-    /// set, else playback stops and time returns to 0. It is a MonoBehaviour in the stand-in so the loop's Update
-    /// reaches it (so, like Unity's audio, an inactive or disabled source does not advance).
-    /// </summary>
+    // Plays nothing but keeps what a source does: isPlaying turns true on Play and time advances by Time.deltaTime
+    // each frame (times the pitch); at the clip's end it wraps when loop is set, else playback stops and time returns
+    // to 0. It is a MonoBehaviour in the stand-in so the loop's Update reaches it (so, like Unity's audio, an inactive
+    // or disabled source does not advance).
     public class AudioSource : MonoBehaviour
     {
         [SerializeField] private AudioClip m_Clip;
         [SerializeField] private bool m_Loop;
-        [SerializeField] private float m_Volume = 1f;
         [SerializeField] private float m_Pitch = 1f;
         [SerializeField] private float m_SpatialBlend;
         private float m_Time;
         private bool m_IsPlaying;
-        private bool m_IsPaused;
 
-        /// <summary>Stand-in's own record: every clip given to PlayOneShot, in order.</summary>
+        // Stand-in's own record: every clip given to PlayOneShot, in order.
         public List<AudioClip> PlayedOneShots { get; } = new List<AudioClip>();
 
-        /// <summary>Assigning a different clip stops playback and rewinds.</summary>
+        // Assigning a different clip stops playback and rewinds.
         public AudioClip clip
         {
             get { return m_Clip; }
@@ -46,7 +42,6 @@ namespace UnityEngine
                 if (!ReferenceEquals(m_Clip, value))
                 {
                     m_IsPlaying = false;
-                    m_IsPaused = false;
                     m_Time = 0f;
                 }
                 m_Clip = value;
@@ -65,18 +60,6 @@ namespace UnityEngine
             set { m_Loop = value; }
         }
 
-        public float volume
-        {
-            get { return m_Volume; }
-            set { m_Volume = Mathf.Clamp(value, 0f, 1f); }
-        }
-
-        public float pitch
-        {
-            get { return m_Pitch; }
-            set { m_Pitch = value; }
-        }
-
         public float spatialBlend
         {
             get { return m_SpatialBlend; }
@@ -88,38 +71,24 @@ namespace UnityEngine
             get { return m_IsPlaying; }
         }
 
-        /// <summary>Plays the clip from the start, or resumes it after Pause; without a clip nothing plays.</summary>
+        // Plays the clip from the start; without a clip nothing plays.
         public void Play()
         {
             if (m_Clip == null)
             {
                 return;
             }
-            if (!m_IsPaused)
-            {
-                m_Time = 0f;
-            }
-            m_IsPaused = false;
+            m_Time = 0f;
             m_IsPlaying = true;
         }
 
         public void Stop()
         {
             m_IsPlaying = false;
-            m_IsPaused = false;
             m_Time = 0f;
         }
 
-        public void Pause()
-        {
-            if (m_IsPlaying)
-            {
-                m_IsPlaying = false;
-                m_IsPaused = true;
-            }
-        }
-
-        /// <summary>Fire and forget: recorded in <see cref="PlayedOneShots"/>; the source's own clip and state stay.</summary>
+        // Fire and forget: recorded in PlayedOneShots; the source's own clip and state stay.
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
             if (clip != null)

@@ -1,18 +1,14 @@
 // Stand-in for Unity's EventSystem: which UI object is selected and whether the pointer is over UI; no input module runs; not Unity's code.
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace UnityEngine.EventSystems
 {
-    /// <summary>
-    /// The last enabled EventSystem is <see cref="current"/>; when it is disabled or destroyed the previous enabled
-    /// one (or null) takes over.
-    /// </summary>
+    // The last enabled EventSystem is current; when it is disabled or destroyed the previous enabled one (or null)
+    // takes over.
     public class EventSystem : MonoBehaviour
     {
         private static readonly List<EventSystem> s_Enabled = new List<EventSystem>();
         private GameObject m_CurrentSelected;
-        private bool m_PointerOverGameObject;
 
         public static EventSystem current
         {
@@ -39,16 +35,10 @@ namespace UnityEngine.EventSystems
             m_CurrentSelected = selected;
         }
 
-        /// <summary>False unless the stand-in's own <see cref="SetPointerOverGameObject"/> said otherwise.</summary>
+        // No pointer is read: never over a UI object.
         public bool IsPointerOverGameObject()
         {
-            return m_PointerOverGameObject;
-        }
-
-        /// <summary>Stand-in's own: the host or a test says whether the pointer is over a UI object.</summary>
-        public void SetPointerOverGameObject(bool over)
-        {
-            m_PointerOverGameObject = over;
+            return false;
         }
 
         private void OnEnable()

@@ -152,46 +152,17 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>()
-        {
-            List<T> result = new List<T>();
-            foreach (Component c in m_Components)
-            {
-                if (c is T typed)
-                {
-                    result.Add(typed);
-                }
-            }
-            return result.ToArray();
-        }
-
+        // Depth first from this object, through objects whose activeSelf chain is on.
         public T GetComponentInChildren<T>()
         {
-            return GetComponentInChildren<T>(false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            T[] found = GetComponentsInChildren<T>(includeInactive);
-            return found.Length > 0 ? found[0] : default(T);
-        }
-
-        public T[] GetComponentsInChildren<T>()
-        {
-            return GetComponentsInChildren<T>(false);
-        }
-
-        // Depth first from this object; unless includeInactive, only objects whose activeSelf chain is on.
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
-        {
             List<T> result = new List<T>();
-            CollectInChildren(this, includeInactive, result);
-            return result.ToArray();
+            CollectInChildren(this, result);
+            return result.Count > 0 ? result[0] : default(T);
         }
 
-        private static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> result)
+        private static void CollectInChildren<T>(GameObject go, List<T> result)
         {
-            if (!includeInactive && !go.Internal_ActiveChain)
+            if (!go.Internal_ActiveChain)
             {
                 return;
             }
@@ -204,7 +175,7 @@ namespace UnityEngine
             }
             foreach (Transform child in go.m_Transform.m_Children)
             {
-                CollectInChildren(child.m_GameObject, includeInactive, result);
+                CollectInChildren(child.m_GameObject, result);
             }
         }
 
@@ -223,12 +194,10 @@ namespace UnityEngine
             }
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type required in new Type[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                Type required = require.m_Type0;
+                if (required != null && !required.IsAbstract && required != typeof(Transform) && GetComponent(required) == null)
                 {
-                    if (required != null && !required.IsAbstract && required != typeof(Transform) && GetComponent(required) == null)
-                    {
-                        AddComponent(required);
-                    }
+                    AddComponent(required);
                 }
             }
             Component component = Internal_Attach(componentType);
@@ -265,11 +234,6 @@ namespace UnityEngine
                 EngineLoop.Internal_AddBehaviour(mb);
             }
             return component;
-        }
-
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null);
         }
 
         // Calls the method on every enabled MonoBehaviour of this object (one argument when value != null).

@@ -4,16 +4,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine.InputSystem
 {
-    /// <summary>
-    /// An action holding one value (a float for buttons, a Vector2 for sticks). The stand-in's own device calls feed it:
-    /// <list type="bullet">
-    /// <item><see cref="Press"/>: value 1f; fires started then performed (started only if it was not already actuated).</item>
-    /// <item><see cref="Release"/>: value 0f; fires canceled if it was actuated.</item>
-    /// <item><see cref="SetValue{T}"/>: any value; a non-default value fires started (on the first actuation) then
-    /// performed, the default value fires canceled (if it was actuated).</item>
-    /// </list>
-    /// Callbacks fire only while the action is enabled. Disable cancels an actuated action and drops its value.
-    /// </summary>
+    // An action holding one value (a float for buttons, a Vector2 for sticks), fed by the stand-in's own device calls
+    // Press (1f), Release (0f) and SetValue: a non-default value fires started (on the first actuation) then performed,
+    // the default value fires canceled (if it was actuated). Callbacks fire only while the action is enabled. Disable
+    // cancels an actuated action and drops its value.
     public class InputAction
     {
         public struct CallbackContext
@@ -23,11 +17,6 @@ namespace UnityEngine.InputSystem
             internal CallbackContext(InputAction action)
             {
                 m_Action = action;
-            }
-
-            public InputAction action
-            {
-                get { return m_Action; }
             }
 
             public TValue ReadValue<TValue>() where TValue : struct
@@ -50,16 +39,6 @@ namespace UnityEngine.InputSystem
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
-        public string name
-        {
-            get { return m_Name; }
-        }
-
-        public bool enabled
-        {
-            get { return m_Enabled; }
-        }
-
         public void Enable()
         {
             m_Enabled = true;
@@ -81,8 +60,8 @@ namespace UnityEngine.InputSystem
             m_Enabled = false;
         }
 
-        /// <summary>The current value; default when nothing was fed. A float action read as Vector2 (or the
-        /// reverse) throws, as a mismatched read does in the package.</summary>
+        // The current value; default when nothing was fed. A float action read as Vector2 (or the reverse) throws, as
+        // a mismatched read does in the package.
         public TValue ReadValue<TValue>() where TValue : struct
         {
             if (m_Value == null)
@@ -100,19 +79,16 @@ namespace UnityEngine.InputSystem
             throw new InvalidOperationException("Cannot read value of type '" + typeof(TValue).Name + "' from action '" + m_Name + "' holding a '" + m_Value.GetType().Name + "'");
         }
 
-        /// <summary>Stand-in's own device call: a button goes down (value 1f).</summary>
         public void Press()
         {
             SetValue(1f);
         }
 
-        /// <summary>Stand-in's own device call: a button goes up (value 0f).</summary>
         public void Release()
         {
             SetValue(0f);
         }
 
-        /// <summary>Stand-in's own device call: the control now reads <paramref name="value"/>.</summary>
         public void SetValue<T>(T value) where T : struct
         {
             bool wasActuated = m_Actuated;

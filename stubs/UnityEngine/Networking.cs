@@ -54,12 +54,7 @@ namespace UnityEngine.Networking
     {
         private byte[] m_Data = new byte[0];
 
-        public byte[] data
-        {
-            get { return m_Data; }
-        }
-
-        /// <summary>The body as UTF-8 ("" before an answer or when none came).</summary>
+        // The body as UTF-8 ("" before an answer or when none came).
         public string text
         {
             get { return Encoding.UTF8.GetString(m_Data); }
@@ -77,30 +72,16 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        private readonly UnityWebRequest m_Request;
-
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request)
-        {
-            m_Request = request;
-        }
-
-        public UnityWebRequest webRequest
-        {
-            get { return m_Request; }
-        }
-
         internal void Complete()
         {
             SetDone();
         }
     }
 
-    /// <summary>
-    /// SendWebRequest runs the request on a worker task through one shared HttpClient whose handler uses
-    /// HttpClient.DefaultProxy (the http_proxy variable, or what a test set); the fields are filled before the
-    /// returned operation turns done. A connection failure gives isNetworkError, an error text and responseCode 0;
-    /// an answer of 400 or more gives isHttpError and an error text "HTTP/1.1 code reason".
-    /// </summary>
+    // SendWebRequest runs the request on a worker task through one shared HttpClient whose handler uses
+    // HttpClient.DefaultProxy (the http_proxy variable, or what a test set); the fields are filled before the
+    // returned operation turns done. A connection failure gives isNetworkError, an error text and responseCode 0;
+    // an answer of 400 or more gives an error text "HTTP/1.1 code reason".
     public class UnityWebRequest : IDisposable
     {
         public const string kHttpVerbGET = "GET";
@@ -118,7 +99,6 @@ namespace UnityEngine.Networking
         private string m_Error;
         private long m_ResponseCode;
         private bool m_IsNetworkError;
-        private bool m_IsHttpError;
         private UnityWebRequestAsyncOperation m_Operation;
 
         public UnityWebRequest(string url, string method)
@@ -132,7 +112,7 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, kHttpVerbGET);
         }
 
-        /// <summary>A POST with a multipart/form-data body made of the sections.</summary>
+        // A POST with a multipart/form-data body made of the sections.
         public static UnityWebRequest Post(string uri, List<IMultipartFormSection> multipartFormSections)
         {
             var request = new UnityWebRequest(uri, kHttpVerbPOST);
@@ -179,19 +159,7 @@ namespace UnityEngine.Networking
             return stream.ToArray();
         }
 
-        public string url
-        {
-            get { return m_Url; }
-            set { m_Url = value; }
-        }
-
-        public string method
-        {
-            get { return m_Method; }
-            set { m_Method = value; }
-        }
-
-        /// <summary>Kept for the callers; the body is always sent with a Content-Length.</summary>
+        // Kept for the callers; the body is always sent with a Content-Length.
         public bool chunkedTransfer { get; set; }
 
         public DownloadHandler downloadHandler
@@ -200,7 +168,7 @@ namespace UnityEngine.Networking
             set { m_DownloadHandler = value; }
         }
 
-        /// <summary>Null until the request ended with a failure.</summary>
+        // Null until the request ended with a failure.
         public string error
         {
             get { return m_Error; }
@@ -211,19 +179,9 @@ namespace UnityEngine.Networking
             get { return m_IsNetworkError; }
         }
 
-        public bool isHttpError
-        {
-            get { return m_IsHttpError; }
-        }
-
         public long responseCode
         {
             get { return m_ResponseCode; }
-        }
-
-        public bool isDone
-        {
-            get { return m_Operation != null && m_Operation.isDone; }
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -232,7 +190,7 @@ namespace UnityEngine.Networking
             {
                 throw new InvalidOperationException("UnityWebRequest has already been sent; a request can be sent only once");
             }
-            m_Operation = new UnityWebRequestAsyncOperation(this);
+            m_Operation = new UnityWebRequestAsyncOperation();
             var operation = m_Operation;
             HttpClient client = GetClient();
             Task.Run(async () =>
@@ -244,8 +202,8 @@ namespace UnityEngine.Networking
             return operation;
         }
 
-        /// <summary>The shared client; made again only when HttpClient.DefaultProxy was replaced since (the handler
-        /// reads the default proxy once, at its first request).</summary>
+        // The shared client; made again only when HttpClient.DefaultProxy was replaced since (the handler
+        // reads the default proxy once, at its first request).
         private static HttpClient GetClient()
         {
             lock (s_ClientLock)
@@ -278,7 +236,6 @@ namespace UnityEngine.Networking
                         m_ResponseCode = (long)response.StatusCode;
                         if (m_ResponseCode >= 400)
                         {
-                            m_IsHttpError = true;
                             m_Error = "HTTP/" + response.Version.ToString(2) + " " + m_ResponseCode + " " + response.ReasonPhrase;
                         }
                     }

@@ -19,11 +19,6 @@ namespace UnityEngine
             EngineLoop.Internal_Register(this);
         }
 
-        internal bool IsDestroyed
-        {
-            get { return m_Destroyed; }
-        }
-
         public string name
         {
             get { return GetName(); }
@@ -38,11 +33,6 @@ namespace UnityEngine
         internal virtual void SetName(string value)
         {
             m_Name = value ?? "";
-        }
-
-        public int GetInstanceID()
-        {
-            return m_InstanceID;
         }
 
         public override bool Equals(object other)
@@ -85,37 +75,17 @@ namespace UnityEngine
         // Destroys at the end of the current frame (EngineLoop.Frame).
         public static void Destroy(Object obj)
         {
-            EngineLoop.Internal_Destroy(obj, false);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            EngineLoop.Internal_Destroy(obj, true);
+            EngineLoop.Internal_Destroy(obj);
         }
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Cloner.Instantiate(original, null, false, Vector3.zero, Quaternion.identity, true);
+            return (T)Cloner.Instantiate(original, null);
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)Cloner.Instantiate(original, parent, false, Vector3.zero, Quaternion.identity, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, parent, false, Vector3.zero, Quaternion.identity, instantiateInWorldSpace);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, null, true, position, rotation, true);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, parent, true, position, rotation, true);
+            return (T)Cloner.Instantiate(original, parent);
         }
 
         // Components (and GameObjects) of active objects in loaded scenes; other objects (assets) when still alive.
@@ -152,12 +122,7 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject
         {
-            return (T)CreateInstance(typeof(T));
-        }
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+            T so = (T)Activator.CreateInstance(typeof(T), true);
             SerializedFields.FillNulls(so);
             so.Internal_SendCreated();
             return so;

@@ -7,35 +7,21 @@ namespace UnityEngine
 {
     public struct RaycastHit2D
     {
-        private Vector2 m_Centroid;
         private Vector2 m_Point;
         private Vector2 m_Normal;
         private float m_Distance;
-        private float m_Fraction;
         private Collider2D m_Collider;
 
-        public Vector2 centroid { get { return m_Centroid; } set { m_Centroid = value; } }
         public Vector2 point { get { return m_Point; } set { m_Point = value; } }
         public Vector2 normal { get { return m_Normal; } set { m_Normal = value; } }
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
-        public float fraction { get { return m_Fraction; } set { m_Fraction = value; } }
         public Collider2D collider { get { return m_Collider; } internal set { m_Collider = value; } }
-        public Rigidbody2D rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-        public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-
-        public static implicit operator bool(RaycastHit2D hit)
-        {
-            return hit.m_Collider != null;
-        }
     }
 
     public static class Physics2D
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
-
-        private static readonly Vector2 k_DefaultGravity = new Vector2(0f, -9.81f);
 
         private static readonly List<Collider2D> s_Colliders = new List<Collider2D>();
         private static readonly List<Rigidbody2D> s_Bodies = new List<Rigidbody2D>();
@@ -48,15 +34,8 @@ namespace UnityEngine
         private static readonly List<LiveCollider> s_Live = new List<LiveCollider>();
 
         private static bool s_AutoSimulation = true;
-        private static Vector2 s_Gravity = k_DefaultGravity;
-        private static bool s_QueriesStartInColliders = true;
-        private static bool s_QueriesHitTriggers = true;
 
         public static bool autoSimulation { get { return s_AutoSimulation; } set { s_AutoSimulation = value; } }
-        // Kept for callers; the stand-in integrates no gravity.
-        public static Vector2 gravity { get { return s_Gravity; } set { s_Gravity = value; } }
-        public static bool queriesStartInColliders { get { return s_QueriesStartInColliders; } set { s_QueriesStartInColliders = value; } }
-        public static bool queriesHitTriggers { get { return s_QueriesHitTriggers; } set { s_QueriesHitTriggers = value; } }
 
         // ---- queries ----
 
@@ -134,8 +113,6 @@ namespace UnityEngine
                     continue;
                 }
                 hit.collider = c;
-                hit.centroid = caster.center + d * hit.distance;
-                hit.fraction = maxDistance > 0f && !float.IsPositiveInfinity(maxDistance) ? hit.distance / maxDistance : 0f;
                 int index = s_Hits.Count;
                 while (index > 0 && s_Hits[index - 1].distance > hit.distance)
                 {
@@ -160,10 +137,6 @@ namespace UnityEngine
             if (gap < -Geometry2D.k_ContactTolerance)
             {
                 // Starts inside: distance 0, normal against the direction, point at the origin.
-                if (!s_QueriesStartInColliders)
-                {
-                    return false;
-                }
                 normal = -d;
                 point = caster.center;
             }
@@ -195,15 +168,7 @@ namespace UnityEngine
 
         private static bool IsQueryable(Collider2D c, int layerMask)
         {
-            if (!Internal_IsLive(c))
-            {
-                return false;
-            }
-            if ((layerMask & (1 << c.gameObject.layer)) == 0)
-            {
-                return false;
-            }
-            return s_QueriesHitTriggers || !c.isTrigger;
+            return Internal_IsLive(c) && (layerMask & (1 << c.gameObject.layer)) != 0;
         }
 
         // ---- simulation ----
@@ -229,7 +194,7 @@ namespace UnityEngine
                     body.Internal_DropPendingMove();
                     continue;
                 }
-                body.Internal_Step(step);
+                body.Internal_Step();
             }
             UpdateTriggers();
             return true;
@@ -378,9 +343,6 @@ namespace UnityEngine
             s_BodyObjects.Clear();
             s_Live.Clear();
             s_AutoSimulation = true;
-            s_Gravity = k_DefaultGravity;
-            s_QueriesStartInColliders = true;
-            s_QueriesHitTriggers = true;
         }
 
         internal static void Internal_Register(Collider2D collider)

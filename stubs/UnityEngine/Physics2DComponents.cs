@@ -3,13 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum RigidbodyType2D
-    {
-        Dynamic = 0,
-        Kinematic = 1,
-        Static = 2,
-    }
-
     // Serialized settings are public fields so bundle loading and Instantiate find them by their Unity names.
     public class Collider2D : Behaviour
     {
@@ -19,23 +12,6 @@ namespace UnityEngine
         public Collider2D()
         {
             Physics2D.Internal_Register(this);
-        }
-
-        // The Rigidbody2D on this object or the nearest ancestor that has one.
-        public Rigidbody2D attachedRigidbody
-        {
-            get
-            {
-                for (Transform t = transform; t != null; t = t.parent)
-                {
-                    Rigidbody2D body = t.GetComponent<Rigidbody2D>();
-                    if (body != null)
-                    {
-                        return body;
-                    }
-                }
-                return null;
-            }
         }
 
         // World-space axis-aligned bounds of the shape (z size 0, z center = transform z).
@@ -98,37 +74,16 @@ namespace UnityEngine
         }
     }
 
-    // Moves only through MovePosition / position / velocity; it has no collision response of its own
-    // and no gravity (the game does its own collision handling through casts).
+    // Moves only through MovePosition; it has no collision response of its own and no gravity (the game does its
+    // own collision handling through casts).
     public class Rigidbody2D : Component
     {
-        public RigidbodyType2D bodyType = RigidbodyType2D.Dynamic;
-
-        private Vector2 m_Velocity;
         private Vector2 m_PendingPosition;
         private bool m_HasPendingPosition;
 
         public Rigidbody2D()
         {
             Physics2D.Internal_Register(this);
-        }
-
-        public bool isKinematic
-        {
-            get { return bodyType == RigidbodyType2D.Kinematic; }
-            set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
-        }
-
-        public Vector2 velocity
-        {
-            get { return m_Velocity; }
-            set { m_Velocity = value; }
-        }
-
-        public Vector2 position
-        {
-            get { return transform.position; }
-            set { SetTransformPosition(value); }
         }
 
         // Takes effect at the next simulation step.
@@ -143,23 +98,14 @@ namespace UnityEngine
             m_HasPendingPosition = false;
         }
 
-        internal void Internal_Step(float step)
+        internal void Internal_Step()
         {
             if (m_HasPendingPosition)
             {
                 m_HasPendingPosition = false;
-                SetTransformPosition(m_PendingPosition);
+                Transform t = transform;
+                t.position = new Vector3(m_PendingPosition.x, m_PendingPosition.y, t.position.z);
             }
-            else if (bodyType != RigidbodyType2D.Static && (m_Velocity.x != 0f || m_Velocity.y != 0f))
-            {
-                SetTransformPosition((Vector2)transform.position + m_Velocity * step);
-            }
-        }
-
-        private void SetTransformPosition(Vector2 value)
-        {
-            Transform t = transform;
-            t.position = new Vector3(value.x, value.y, t.position.z);
         }
     }
 }

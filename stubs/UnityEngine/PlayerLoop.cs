@@ -1,10 +1,8 @@
 // Stand-in for part of the Unity engine: the player loop (messages, coroutines, destroy), yield instructions, AsyncOperation (written for this project, not Unity's code).
 using System;
 using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Threading;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -19,12 +17,10 @@ namespace UnityEngine
         private static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         private static readonly List<Object> s_PendingDestroy = new List<Object>();
         private static readonly List<AsyncOperation> s_Operations = new List<AsyncOperation>();
-        private static readonly ConcurrentQueue<AsyncOperation> s_CompletedElsewhere = new ConcurrentQueue<AsyncOperation>();
         private static readonly List<MonoBehaviour> s_Deferred = new List<MonoBehaviour>();
         private static readonly Dictionary<(Type, string, int), MethodInfo> s_Methods = new Dictionary<(Type, string, int), MethodInfo>();
         private static int s_DeferDepth;
         private static int s_CoroutinePass;
-        private static int s_MainThreadId;
         private static bool s_InFrame;
 
         // Drops every object, scene, coroutine and the stand-in's statics (time, input, prefs cache, bundles, physics).
@@ -48,18 +44,13 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_PendingDestroy.Clear();
             s_Operations.Clear();
-            while (s_CompletedElsewhere.TryDequeue(out _))
-            {
-            }
             s_Deferred.Clear();
             s_DeferDepth = 0;
             s_InFrame = false;
-            s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
             Time.Internal_Reset();
             Input.Internal_Reset();
             Application.Internal_Reset();
             PlayerPrefs.Internal_Reset();
-            Screen.Internal_Reset();
             AssetBundle.Internal_Reset();
             Resources.Internal_Reset();
             SceneManager.Internal_Reset();
@@ -81,12 +72,10 @@ namespace UnityEngine
                 return;
             }
             s_InFrame = true;
-            s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
             try
             {
                 Time.Internal_BeginFrame(Math.Max(0f, deltaTime));
                 Input.Internal_BeginFrame();
-                RaiseCompletedElsewhere();
                 while (Time.Internal_BeginFixedStep())
                 {
                     StartPass();
@@ -239,7 +228,7 @@ namespace UnityEngine
             }
             if (!go.activeInHierarchy)
             {
-                Internal_StopCoroutines(mb, null);
+                Internal_StopCoroutines(mb);
             }
         }
 
@@ -287,7 +276,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                Debug.LogException(e, target);
+                Debug.LogException(e);
             }
         }
 
@@ -332,16 +321,11 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void Internal_StopCoroutine(Coroutine c)
-        {
-            c.Finish();
-        }
-
-        internal static void Internal_StopCoroutines(MonoBehaviour owner, IEnumerator routine)
+        internal static void Internal_StopCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine c in s_Coroutines)
             {
-                if (c.m_Owner == owner && (routine == null || c.m_Routine == routine))
+                if (c.m_Owner == owner)
                 {
                     c.Finish();
                 }
@@ -366,7 +350,7 @@ namespace UnityEngine
                 }
                 catch (Exception e)
                 {
-                    Debug.LogException(e, c.m_Owner);
+                    Debug.LogException(e);
                     c.Finish();
                     return;
                 }
@@ -478,41 +462,11 @@ namespace UnityEngine
                     s_Operations.Remove(operation);
                 }
             }
-            RaiseCompletedElsewhere();
         }
 
-        // Operations finished on another thread raise `completed` on the loop's thread.
-        internal static void Internal_OnOperationDone(AsyncOperation operation)
+        internal static void Internal_Destroy(Object obj)
         {
-            if (Thread.CurrentThread.ManagedThreadId == s_MainThreadId)
-            {
-                operation.Internal_RaiseCompleted();
-            }
-            else
-            {
-                s_CompletedElsewhere.Enqueue(operation);
-            }
-        }
-
-        private static void RaiseCompletedElsewhere()
-        {
-            while (s_CompletedElsewhere.TryDequeue(out AsyncOperation operation))
-            {
-                operation.Internal_RaiseCompleted();
-            }
-        }
-
-        internal static void Internal_Destroy(Object obj, bool immediate)
-        {
-            if (obj is null || obj.m_Destroyed)
-            {
-                return;
-            }
-            if (immediate)
-            {
-                Internal_DestroyNow(obj);
-            }
-            else if (!obj.m_DestroyQueued)
+            if (!(obj is null || obj.m_Destroyed || obj.m_DestroyQueued))
             {
                 obj.m_DestroyQueued = true;
                 s_PendingDestroy.Add(obj);
@@ -591,7 +545,7 @@ namespace UnityEngine
                 c.m_Destroyed = true;
                 if (c is MonoBehaviour mb)
                 {
-                    Internal_StopCoroutines(mb, null);
+                    Internal_StopCoroutines(mb);
                 }
             }
             go.m_Destroyed = true;
@@ -610,7 +564,7 @@ namespace UnityEngine
                 {
                     Internal_SendMessage(mb, "OnDestroy");
                 }
-                Internal_StopCoroutines(mb, null);
+                Internal_StopCoroutines(mb);
             }
             component.m_GameObject?.m_Components.Remove(component);
             component.m_Destroyed = true;
@@ -646,7 +600,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_Owner;
-        internal readonly IEnumerator m_Routine;
         internal readonly List<IEnumerator> m_Stack = new List<IEnumerator>();
         internal WaitKind m_Wait;
         internal object m_Target;
@@ -658,7 +611,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
-            m_Routine = routine;
             m_Stack.Add(routine);
         }
 
@@ -703,7 +655,7 @@ namespace UnityEngine
             return keepWaiting;
         }
 
-        public virtual void Reset()
+        public void Reset()
         {
         }
     }
@@ -723,22 +675,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return m_Predicate(); }
-        }
-    }
-
-    // Waits in unscaled time (Time.realtimeSinceStartup), counted from the first check.
+    // Waits in unscaled time (the sum of unscaled frame times), counted from the first check.
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         private double m_End = -1;
@@ -766,24 +703,13 @@ namespace UnityEngine
                 return true;
             }
         }
-
-        public override void Reset()
-        {
-            m_End = -1;
-        }
     }
 
     // A coroutine that yields it waits until isDone. Subclasses complete it with SetDone (thread-safe).
     public class AsyncOperation : YieldInstruction
     {
-        private readonly object m_Lock = new object();
         private volatile bool m_IsDone;
         private volatile float m_Progress;
-        private Action<AsyncOperation> m_Completed;
-
-        public AsyncOperation()
-        {
-        }
 
         public bool isDone
         {
@@ -797,36 +723,6 @@ namespace UnityEngine
 
         public bool allowSceneActivation { get; set; } = true;
 
-        public int priority { get; set; }
-
-        // A handler added after completion runs at once, as in Unity.
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                bool runNow;
-                lock (m_Lock)
-                {
-                    runNow = m_IsDone;
-                    if (!runNow)
-                    {
-                        m_Completed += value;
-                    }
-                }
-                if (runNow)
-                {
-                    value?.Invoke(this);
-                }
-            }
-            remove
-            {
-                lock (m_Lock)
-                {
-                    m_Completed -= value;
-                }
-            }
-        }
-
         protected internal void SetProgress(float value)
         {
             m_Progress = value;
@@ -834,40 +730,14 @@ namespace UnityEngine
 
         protected internal void SetDone()
         {
-            lock (m_Lock)
-            {
-                if (m_IsDone)
-                {
-                    return;
-                }
-                m_Progress = 1f;
-                m_IsDone = true;
-            }
-            EngineLoop.Internal_OnOperationDone(this);
+            m_Progress = 1f;
+            m_IsDone = true;
         }
 
         // Called once per frame for operations the loop drives; true when finished.
         internal virtual bool Internal_Tick()
         {
             return m_IsDone;
-        }
-
-        internal void Internal_RaiseCompleted()
-        {
-            Action<AsyncOperation> handlers;
-            lock (m_Lock)
-            {
-                handlers = m_Completed;
-                m_Completed = null;
-            }
-            try
-            {
-                handlers?.Invoke(this);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
         }
     }
 }

@@ -3,98 +3,46 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>Keeps the shader property values set on it; property names map to ids through Shader.PropertyToID.</summary>
+    // Drops the shader property values set on it (nothing reads them back).
     public class Material : Object
     {
-        private readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
-        private readonly Dictionary<int, Color> m_Colors = new Dictionary<int, Color>();
-
-        /// <summary>Stand-in's own: asset bundles create materials by name.</summary>
+        // Stand-in's own: asset bundles create materials by name.
         public Material()
         {
         }
 
         public Material(Material source)
         {
-            if (source == null)
+            if (source != null)
             {
-                return;
+                name = source.name;
             }
-            name = source.name;
-            foreach (var pair in source.m_Floats)
-            {
-                m_Floats[pair.Key] = pair.Value;
-            }
-            foreach (var pair in source.m_Colors)
-            {
-                m_Colors[pair.Key] = pair.Value;
-            }
-        }
-
-        public Color color
-        {
-            get { return GetColor("_Color"); }
-            set { SetColor("_Color", value); }
         }
 
         public void SetFloat(int nameID, float value)
         {
-            m_Floats[nameID] = value;
-        }
-
-        public void SetFloat(string name, float value)
-        {
-            SetFloat(Shader.PropertyToID(name), value);
-        }
-
-        public float GetFloat(int nameID)
-        {
-            float value;
-            return m_Floats.TryGetValue(nameID, out value) ? value : 0f;
-        }
-
-        public float GetFloat(string name)
-        {
-            return GetFloat(Shader.PropertyToID(name));
         }
 
         public void SetColor(int nameID, Color value)
         {
-            m_Colors[nameID] = value;
         }
 
         public void SetColor(string name, Color value)
         {
             SetColor(Shader.PropertyToID(name), value);
         }
-
-        /// <summary>An unset property reads as zero (there is no shader to give a default).</summary>
-        public Color GetColor(int nameID)
-        {
-            Color value;
-            return m_Colors.TryGetValue(nameID, out value) ? value : default(Color);
-        }
-
-        public Color GetColor(string name)
-        {
-            return GetColor(Shader.PropertyToID(name));
-        }
     }
 
-    /// <summary>A placeholder texture: a size without pixels.</summary>
+    // A placeholder texture: no size, no pixels.
     public class Texture2D : Object
     {
         private static Texture2D s_WhiteTexture;
-        private readonly int m_Width;
-        private readonly int m_Height;
 
         public Texture2D(int width, int height)
         {
-            m_Width = width;
-            m_Height = height;
         }
 
-        /// <summary>One shared 4x4 texture, as Unity's.</summary>
+        // One shared texture, as Unity's.
         public static Texture2D whiteTexture
         {
             get
@@ -106,36 +54,23 @@ namespace UnityEngine
                 return s_WhiteTexture;
             }
         }
-
-        public int width
-        {
-            get { return m_Width; }
-        }
-
-        public int height
-        {
-            get { return m_Height; }
-        }
     }
 
-    /// <summary>
-    /// A placeholder sprite: a named object without pixels. One made by <see cref="Create"/> knows its rectangle, pivot
-    /// and pixels per unit and so its bounds; one from an asset bundle (name only) has empty bounds.
-    /// </summary>
+    // A placeholder sprite: a named object without pixels. One made by Create knows its rectangle, pivot and pixels
+    // per unit and so its bounds; one from an asset bundle (name only) has empty bounds.
     public class Sprite : Object
     {
-        private Texture2D m_Texture;
         private Rect m_Rect;
         private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
         private float m_PixelsPerUnit = 100f;
 
-        /// <summary><paramref name="pivot"/> is relative to the rectangle (0..1 on each axis).</summary>
+        // The pivot is relative to the rectangle (0..1 on each axis).
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
         {
-            return new Sprite { m_Texture = texture, m_Rect = rect, m_Pivot = pivot, m_PixelsPerUnit = pixelsPerUnit };
+            return new Sprite { m_Rect = rect, m_Pivot = pivot, m_PixelsPerUnit = pixelsPerUnit };
         }
 
-        /// <summary>Local bounds in world units: the rectangle's size over pixels per unit, placed around the pivot.</summary>
+        // Local bounds in world units: the rectangle's size over pixels per unit, placed around the pivot.
         public Bounds bounds
         {
             get
@@ -148,10 +83,8 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>
-    /// Keeps its material like Unity: <see cref="sharedMaterial"/> is the assigned one; the first read of
-    /// <see cref="material"/> replaces it with a copy owned by this renderer and returns that copy from then on.
-    /// </summary>
+    // Keeps its material like Unity: sharedMaterial is the assigned one; the first read of material replaces it with
+    // a copy owned by this renderer and returns that copy from then on.
     public class Renderer : Component
     {
         [SerializeField] private bool m_Enabled = true;
@@ -204,8 +137,6 @@ namespace UnityEngine
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private bool m_FlipX;
-        [SerializeField] private bool m_FlipY;
-        [SerializeField] private Vector2 m_Size = Vector2.one;
 
         public Sprite sprite
         {
@@ -224,21 +155,9 @@ namespace UnityEngine
             get { return m_FlipX; }
             set { m_FlipX = value; }
         }
-
-        public bool flipY
-        {
-            get { return m_FlipY; }
-            set { m_FlipY = value; }
-        }
-
-        public Vector2 size
-        {
-            get { return m_Size; }
-            set { m_Size = value; }
-        }
     }
 
-    /// <summary>Keeps its points and widths; draws nothing.</summary>
+    // Keeps its points and widths; draws nothing.
     public class LineRenderer : Renderer
     {
         [SerializeField] private List<Vector3> m_Positions = new List<Vector3>();
@@ -257,7 +176,7 @@ namespace UnityEngine
             set { m_EndWidth = value; }
         }
 
-        /// <summary>Growing adds points at the origin; shrinking drops the last ones.</summary>
+        // Growing adds points at the origin; shrinking drops the last ones.
         public int positionCount
         {
             get { return m_Positions.Count; }
@@ -279,21 +198,14 @@ namespace UnityEngine
         {
             m_Positions[index] = position;
         }
-
-        public Vector3 GetPosition(int index)
-        {
-            return m_Positions[index];
-        }
     }
 
     public class Camera : Behaviour
     {
-        [SerializeField] private bool m_Orthographic;
         [SerializeField] private float m_OrthographicSize = 5f;
         [SerializeField] private float m_Aspect = 16f / 9f;
-        [SerializeField] private Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 
-        /// <summary>The first enabled camera on an active object tagged "MainCamera", or null.</summary>
+        // The first enabled camera on an active object tagged "MainCamera", or null.
         public static Camera main
         {
             get
@@ -309,29 +221,17 @@ namespace UnityEngine
             }
         }
 
-        public bool orthographic
-        {
-            get { return m_Orthographic; }
-            set { m_Orthographic = value; }
-        }
-
         public float orthographicSize
         {
             get { return m_OrthographicSize; }
             set { m_OrthographicSize = value; }
         }
 
-        /// <summary>Width over height; the screen is not rebuilt, so this is whatever was set (16:9 by default).</summary>
+        // Width over height; the screen is not rebuilt, so this is whatever was set (16:9 by default).
         public float aspect
         {
             get { return m_Aspect; }
             set { m_Aspect = value; }
-        }
-
-        public Color backgroundColor
-        {
-            get { return m_BackgroundColor; }
-            set { m_BackgroundColor = value; }
         }
     }
 
@@ -349,29 +249,15 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         [SerializeField] private float m_Alpha = 1f;
-        [SerializeField] private bool m_Interactable = true;
-        [SerializeField] private bool m_BlocksRaycasts = true;
 
         public float alpha
         {
             get { return m_Alpha; }
             set { m_Alpha = Mathf.Clamp(value, 0f, 1f); }
         }
-
-        public bool interactable
-        {
-            get { return m_Interactable; }
-            set { m_Interactable = value; }
-        }
-
-        public bool blocksRaycasts
-        {
-            get { return m_BlocksRaycasts; }
-            set { m_BlocksRaycasts = value; }
-        }
     }
 
-    /// <summary>Editor-only drawing: keeps the colour, draws nothing.</summary>
+    // Editor-only drawing: keeps the colour, draws nothing.
     public static class Gizmos
     {
         private static Color s_Color = Color.white;
@@ -406,16 +292,11 @@ namespace UnityEngine.Experimental.Rendering.LWRP
     {
         public enum LightType
         {
-            Parametric,
-            Freeform,
-            Sprite,
-            Point,
-            Global
+            Point = 3,
         }
 
         [SerializeField] private LightType m_LightType = LightType.Point;
         [SerializeField] private float m_Intensity = 1f;
-        [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private float m_PointLightOuterRadius = 1f;
         [SerializeField] private float m_PointLightInnerRadius;
 
@@ -429,12 +310,6 @@ namespace UnityEngine.Experimental.Rendering.LWRP
         {
             get { return m_Intensity; }
             set { m_Intensity = value; }
-        }
-
-        public Color color
-        {
-            get { return m_Color; }
-            set { m_Color = value; }
         }
 
         public float pointLightOuterRadius

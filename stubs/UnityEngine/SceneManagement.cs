@@ -58,11 +58,6 @@ namespace UnityEngine.SceneManagement
             get { return IsValid(); }
         }
 
-        public int rootCount
-        {
-            get { return GetRootGameObjects().Length; }
-        }
-
         public bool IsValid()
         {
             return m_Data != null && m_Data.m_Loaded;
@@ -98,16 +93,6 @@ namespace UnityEngine.SceneManagement
         public override int GetHashCode()
         {
             return handle;
-        }
-
-        public static bool operator ==(Scene a, Scene b)
-        {
-            return a.Equals(b);
-        }
-
-        public static bool operator !=(Scene a, Scene b)
-        {
-            return !a.Equals(b);
         }
     }
 
@@ -199,20 +184,10 @@ namespace UnityEngine.SceneManagement
             return new Scene(null);
         }
 
+        // Synchronous in the stand-in; unloads every loaded scene first and makes the new one active.
         public static void LoadScene(int sceneBuildIndex)
         {
-            LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
-        // Synchronous in the stand-in; Single unloads every loaded scene first and makes the new one active.
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            Internal_Load(sceneBuildIndex, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
+            Internal_Load(sceneBuildIndex, LoadSceneMode.Single);
         }
 
         // progress 0.45, then 0.9 on the next frame; the scene is made on the frame after that (held at 0.9 while
@@ -224,14 +199,10 @@ namespace UnityEngine.SceneManagement
             return operation;
         }
 
+        // The scene's objects are destroyed (OnDisable/OnDestroy) on the next frame, when isDone turns true.
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)
         {
-            return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-        }
-
-        // The scene's objects are destroyed (OnDisable/OnDestroy) on the next frame, when isDone turns true.
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
+            Scene scene = GetSceneByBuildIndex(sceneBuildIndex);
             if (!scene.IsValid())
             {
                 Debug.LogError("UnloadSceneAsync: the scene to unload is invalid");

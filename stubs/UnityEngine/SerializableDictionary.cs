@@ -4,12 +4,9 @@ using System.Collections.Generic;
 
 namespace RotaryHeart.Lib.SerializableDictionary
 {
-    /// <summary>The game subclasses this per key and value type; bundles give it as a JSON object keyed by the keys' names.</summary>
+    // The game subclasses this per key and value type; bundles give it as a JSON object keyed by the keys' names.
     [Serializable]
     public class SerializableDictionaryBase<TKey, TValue> : Dictionary<TKey, TValue>
     {
-        public SerializableDictionaryBase()
-        {
-        }
     }
 }

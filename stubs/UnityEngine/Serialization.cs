@@ -138,7 +138,7 @@ namespace UnityEngine
 
         // Instantiate: a GameObject hierarchy (or a component's) is copied with its components' serialized fields,
         // references into the copied hierarchy remapped; other objects get a copy of their serialized fields.
-        internal static Object Instantiate(Object original, Transform parent, bool hasPose, Vector3 position, Quaternion rotation, bool worldSpace)
+        internal static Object Instantiate(Object original, Transform parent)
         {
             if (original == null)
             {
@@ -176,12 +176,7 @@ namespace UnityEngine
                 }
                 if (parent != null)
                 {
-                    root.transform.SetParent(parent, worldSpace && !hasPose);
-                }
-                if (hasPose)
-                {
-                    root.transform.position = position;
-                    root.transform.rotation = rotation;
+                    root.transform.SetParent(parent, false);
                 }
                 EngineLoop.Internal_RefreshHierarchy(root);
             }

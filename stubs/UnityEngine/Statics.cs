@@ -7,16 +7,13 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-    // Advanced only by EngineLoop.Frame; realtimeSinceStartup is the sum of unscaled frame times.
+    // Advanced only by EngineLoop.Frame. There is no time scale, so unscaled time is time.
     public static class Time
     {
         private static double s_Time;
         private static double s_FixedTime;
-        private static double s_UnscaledTime;
         private static float s_DeltaTime;
-        private static float s_UnscaledDeltaTime;
         private static float s_FixedDeltaTime = 0.02f;
-        private static float s_TimeScale = 1f;
         private static int s_FrameCount;
         private static bool s_InFixedStep;
 
@@ -33,12 +30,7 @@ namespace UnityEngine
 
         public static float unscaledTime
         {
-            get { return (float)s_UnscaledTime; }
-        }
-
-        public static float unscaledDeltaTime
-        {
-            get { return s_UnscaledDeltaTime; }
+            get { return (float)s_Time; }
         }
 
         public static float fixedDeltaTime
@@ -47,25 +39,9 @@ namespace UnityEngine
             set { s_FixedDeltaTime = Math.Max(0.0001f, value); }
         }
 
-        public static float fixedTime
-        {
-            get { return (float)s_FixedTime; }
-        }
-
-        public static float timeScale
-        {
-            get { return s_TimeScale; }
-            set { s_TimeScale = Math.Max(0f, value); }
-        }
-
         public static int frameCount
         {
             get { return s_FrameCount; }
-        }
-
-        public static float realtimeSinceStartup
-        {
-            get { return (float)s_UnscaledTime; }
         }
 
         internal static double Internal_CurrentTime
@@ -75,18 +51,15 @@ namespace UnityEngine
 
         internal static double Internal_UnscaledTime
         {
-            get { return s_UnscaledTime; }
+            get { return s_Time; }
         }
 
         internal static void Internal_Reset()
         {
             s_Time = 0;
             s_FixedTime = 0;
-            s_UnscaledTime = 0;
             s_DeltaTime = 0f;
-            s_UnscaledDeltaTime = 0f;
             s_FixedDeltaTime = 0.02f;
-            s_TimeScale = 1f;
             s_FrameCount = 0;
             s_InFixedStep = false;
         }
@@ -94,10 +67,8 @@ namespace UnityEngine
         internal static void Internal_BeginFrame(float deltaTime)
         {
             s_FrameCount++;
-            s_UnscaledDeltaTime = deltaTime;
-            s_UnscaledTime += deltaTime;
-            s_DeltaTime = deltaTime * s_TimeScale;
-            s_Time += s_DeltaTime;
+            s_DeltaTime = deltaTime;
+            s_Time += deltaTime;
         }
 
         // True (and fixedTime advanced) while fixed time lags behind time by a whole step.
@@ -120,42 +91,23 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
         Return = 13,
         Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
         UpArrow = 273,
         DownArrow = 274,
-        RightArrow = 275,
-        LeftArrow = 276,
-        Insert = 277,
-        Home = 278,
         End = 279,
-        PageUp = 280,
-        PageDown = 281,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303,
         LeftShift = 304,
-        RightControl = 305,
         LeftControl = 306,
-        RightAlt = 307,
-        LeftAlt = 308,
     }
 
-    // Keys are the host's/test's device: SetKey and PressKey take effect at the start of the next EngineLoop.Frame;
-    // GetKeyDown/GetKeyUp are then true for that whole frame (its fixed steps, Update, coroutines, LateUpdate).
+    // Keys are the host's/test's device: PressKey takes effect at the start of the next EngineLoop.Frame; GetKeyDown
+    // is then true for that whole frame (its fixed steps, Update, coroutines, LateUpdate).
     public static class Input
     {
         private static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_ReleaseAfterFrame = new HashSet<KeyCode>();
-        private static readonly List<(KeyCode key, bool down, bool once)> s_Pending = new List<(KeyCode, bool, bool)>();
+        private static readonly List<(KeyCode key, bool down)> s_Pending = new List<(KeyCode, bool)>();
 
         public static bool GetKey(KeyCode key)
         {
@@ -167,47 +119,34 @@ namespace UnityEngine
             return s_Down.Contains(key);
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return s_Up.Contains(key);
-        }
-
-        public static void SetKey(KeyCode key, bool down)
-        {
-            s_Pending.Add((key, down, false));
-        }
-
-        // Down for the next frame, released (GetKeyUp) the frame after.
+        // Down for the next frame, released the frame after.
         public static void PressKey(KeyCode key)
         {
-            s_Pending.Add((key, true, true));
+            s_Pending.Add((key, true));
         }
 
         internal static void Internal_Reset()
         {
             s_Held.Clear();
             s_Down.Clear();
-            s_Up.Clear();
             s_ReleaseAfterFrame.Clear();
             s_Pending.Clear();
         }
 
         internal static void Internal_BeginFrame()
         {
-            foreach ((KeyCode key, bool down, bool once) in s_Pending)
+            foreach ((KeyCode key, bool down) in s_Pending)
             {
-                if (down && s_Held.Add(key))
+                if (!down)
+                {
+                    s_Held.Remove(key);
+                    continue;
+                }
+                if (s_Held.Add(key))
                 {
                     s_Down.Add(key);
                 }
-                else if (!down && s_Held.Remove(key))
-                {
-                    s_Up.Add(key);
-                }
-                if (down && once)
-                {
-                    s_ReleaseAfterFrame.Add(key);
-                }
+                s_ReleaseAfterFrame.Add(key);
             }
             s_Pending.Clear();
         }
@@ -215,10 +154,9 @@ namespace UnityEngine
         internal static void Internal_EndFrame()
         {
             s_Down.Clear();
-            s_Up.Clear();
             foreach (KeyCode key in s_ReleaseAfterFrame)
             {
-                s_Pending.Add((key, false, false));
+                s_Pending.Add((key, false));
             }
             s_ReleaseAfterFrame.Clear();
         }
@@ -227,7 +165,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error = 0,
-        Assert = 1,
         Warning = 2,
         Log = 3,
         Exception = 4,
@@ -238,14 +175,11 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         private static string s_PersistentDataPath;
-        private static string s_StreamingAssetsPath;
 
         // Every Debug message (also those from other threads); tests read the log here. Kept across EngineLoop.Reset.
         public static event LogCallback logMessageReceived;
 
         public static event Func<bool> wantsToQuit;
-
-        public static event Action quitting;
 
         public static bool isPlaying
         {
@@ -267,26 +201,16 @@ namespace UnityEngine
 
         public static string streamingAssetsPath
         {
-            get { return s_StreamingAssetsPath ?? Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
+            get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
         }
 
-        public static string dataPath
-        {
-            get { return AppContext.BaseDirectory; }
-        }
-
-        // Stand-in's own settings (reset by EngineLoop.Reset).
+        // Stand-in's own setting (reset by EngineLoop.Reset).
         public static void SetPersistentDataPath(string path)
         {
             s_PersistentDataPath = path;
         }
 
-        public static void SetStreamingAssetsPath(string path)
-        {
-            s_StreamingAssetsPath = path;
-        }
-
-        // Asks every wantsToQuit handler; if none refuses, saves PlayerPrefs, sets HasQuit and raises quitting.
+        // Asks every wantsToQuit handler; if none refuses, saves PlayerPrefs and sets HasQuit.
         public static void Quit()
         {
             if (HasQuit)
@@ -314,23 +238,13 @@ namespace UnityEngine
             }
             HasQuit = true;
             PlayerPrefs.Save();
-            try
-            {
-                quitting?.Invoke();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
         }
 
         internal static void Internal_Reset()
         {
             wantsToQuit = null;
-            quitting = null;
             HasQuit = false;
             s_PersistentDataPath = null;
-            s_StreamingAssetsPath = null;
         }
 
         internal static void Internal_Log(string condition, string stackTrace, LogType type)
@@ -347,17 +261,7 @@ namespace UnityEngine
             Write(LogType.Log, message, "");
         }
 
-        public static void Log(object message, Object context)
-        {
-            Write(LogType.Log, message, "");
-        }
-
         public static void LogWarning(object message)
-        {
-            Write(LogType.Warning, message, "");
-        }
-
-        public static void LogWarning(object message, Object context)
         {
             Write(LogType.Warning, message, "");
         }
@@ -367,56 +271,15 @@ namespace UnityEngine
             Write(LogType.Error, message, "");
         }
 
-        public static void LogError(object message, Object context)
-        {
-            Write(LogType.Error, message, "");
-        }
-
-        public static void LogFormat(string format, params object[] args)
-        {
-            Write(LogType.Log, string.Format(format, args), "");
-        }
-
-        public static void LogWarningFormat(string format, params object[] args)
-        {
-            Write(LogType.Warning, string.Format(format, args), "");
-        }
-
-        public static void LogErrorFormat(string format, params object[] args)
-        {
-            Write(LogType.Error, string.Format(format, args), "");
-        }
-
         public static void LogException(Exception exception)
         {
-            LogException(exception, null);
-        }
-
-        public static void LogException(Exception exception, Object context)
-        {
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true)
-        {
         }
 
         private static void Write(LogType type, object message, string stackTrace)
         {
             string text = message == null ? "Null" : message.ToString();
-            string line = "[" + (type == LogType.Assert ? "Error" : type.ToString()) + "] " + text;
+            string line = "[" + type + "] " + text;
             Console.Out.WriteLine(stackTrace.Length > 0 ? line + Environment.NewLine + stackTrace : line);
             Application.Internal_Log(text, stackTrace, type);
         }
@@ -439,11 +302,6 @@ namespace UnityEngine
             return Get(key) is int value ? value : defaultValue;
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            return Get(key) is float value ? value : defaultValue;
-        }
-
         public static string GetString(string key, string defaultValue = "")
         {
             return Get(key) is string value ? value : defaultValue;
@@ -454,39 +312,9 @@ namespace UnityEngine
             Set(key, value);
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            Set(key, value);
-        }
-
         public static void SetString(string key, string value)
         {
             Set(key, value ?? "");
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Get(key) != null;
-        }
-
-        public static void DeleteKey(string key)
-        {
-            lock (s_Lock)
-            {
-                if (Values.Remove(key))
-                {
-                    Write();
-                }
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (s_Lock)
-            {
-                Values.Clear();
-                Write();
-            }
         }
 
         public static void Save()
@@ -569,29 +397,9 @@ namespace UnityEngine
 
     public static class Screen
     {
-        private static int s_Width = 1920;
-        private static int s_Height = 1080;
-
-        public static int width
-        {
-            get { return s_Width; }
-        }
-
         public static int height
         {
-            get { return s_Height; }
-        }
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            s_Width = width;
-            s_Height = height;
-        }
-
-        internal static void Internal_Reset()
-        {
-            s_Width = 1920;
-            s_Height = 1080;
+            get { return 1080; }
         }
     }
 
