@@ -44,16 +44,13 @@ public static class DebugDrawingInterface
     private static readonly List<Shape> s_Shapes = new List<Shape>();
 
     public static IReadOnlyList<Shape> Shapes => s_Shapes;
-    public static Material DrawMaterialZTest { get; private set; }
-    public static Material DrawMaterialNoZTest { get; private set; }
 
     /// <summary>
-    /// Keeps the materials for the renderer and puts the render component on the main camera.
+    /// Puts the render component on the main camera; the materials are for the renderer, which is
+    /// not rebuilt.
     /// </summary>
     public static void Initialize(Material drawMaterialZTest, Material drawMaterialNoZTest)
     {
-        DrawMaterialZTest = drawMaterialZTest;
-        DrawMaterialNoZTest = drawMaterialNoZTest;
         s_Shapes.Clear();
 
         Camera camera = Camera.main;

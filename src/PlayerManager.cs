@@ -27,7 +27,6 @@ public class PlayerManager : IManager
     /// <summary>
     /// Names a spawn point by its level and its PlayerSpawnPoint.Index.
     /// </summary>
-    [System.Serializable]
     public struct PlayerSpawnPointData
     {
         public LevelID Level;

@@ -12,20 +12,14 @@ namespace Bravibex
         public const string PARSER_DEBUG_FILE_NAME = "SerializerParserDebug.txt";
 
         /// <summary>
-        /// Overwrites PARSER_DEBUG_FILE_NAME under Application.persistentDataPath with the text, logs
-        /// the file's path and returns it.
+        /// Overwrites PARSER_DEBUG_FILE_NAME under Application.persistentDataPath with the text and
+        /// logs the file's path.
         /// </summary>
-        public static string WriteToParserDebugFile(string text)
+        public static void WriteToParserDebugFile(string text)
         {
-            string directory = Application.persistentDataPath;
-            if (!string.IsNullOrEmpty(directory))
-            {
-                Directory.CreateDirectory(directory);
-            }
-            string path = Path.Combine(directory ?? "", PARSER_DEBUG_FILE_NAME);
-            File.WriteAllText(path, text ?? "");
+            string path = Path.Combine(Application.persistentDataPath, PARSER_DEBUG_FILE_NAME);
+            File.WriteAllText(path, text);
             Debug.Log("Serializer debug text written to " + path);
-            return path;
         }
     }
 }

@@ -8,14 +8,14 @@ namespace Bravibex
 {
     /// <summary>
     /// Binary serializer in which one Serialize call per value both saves and loads (IsLoading tells
-    /// which). Entries are named and typed: loading looks a key up among the not yet read entries of
-    /// the current object (first match in saved order, so repeated keys load in order and the call
-    /// order does not matter), a missing key loads its default, and ToDebugString prints any blob.
+    /// which). Entries are named and typed: loading takes the first unread entry of the key in the
+    /// current object (so repeated keys load in order and call order does not matter), a missing key
+    /// loads its default, and ToDebugString prints any blob.
     /// Format: "BVS", version byte 1, int32 byte length of the rest, the root's entries. An entry is
     /// a type byte, its key (a BinaryWriter string in EncodingHelper.s_UsedEncoding; list elements
-    /// have none) and its value: bool 1 byte, int 4, long 8, enum 8 + its name as a string, null
-    /// none; object int32 byte length + entries; polymorphic int32 type enum + object; list int32
-    /// byte length + int32 count + elements.
+    /// have none) and its value: bool 1 byte, int 4, long 8, enum 8 + its name as a string; object
+    /// int32 byte length + entries; polymorphic int32 type enum + object; list int32 byte length +
+    /// int32 count + elements.
     /// </summary>
     public class Serializer
     {
@@ -40,7 +40,6 @@ namespace Bravibex
 
         private enum EntryType : byte
         {
-            Null = 0,
             Bool = 1,
             Int = 2,
             Long = 3,
@@ -48,13 +47,6 @@ namespace Bravibex
             Object = 5,
             Polymorphic = 6,
             List = 7
-        }
-
-        private enum Mode
-        {
-            None,
-            Saving,
-            Loading
         }
 
         /// <summary>
@@ -80,7 +72,7 @@ namespace Bravibex
         private static readonly byte[] s_Header = { (byte)'B', (byte)'V', (byte)'S', 1 };
         private const string INDENT = "    ";
 
-        private Mode m_Mode = Mode.None;
+        private bool m_Loading;
         private MemoryStream m_Stream;
         private BinaryWriter m_Writer;
         private BinaryReader m_Reader;
@@ -93,9 +85,6 @@ namespace Bravibex
         /// </summary>
         public void BeginSaving()
         {
-            m_Mode = Mode.Saving;
-            m_Scopes.Clear();
-            m_Reader = null;
             m_Stream = new MemoryStream();
             m_Writer = new BinaryWriter(m_Stream, EncodingHelper.s_UsedEncoding);
             m_Writer.Write(s_Header);
@@ -104,27 +93,18 @@ namespace Bravibex
 
         public byte[] EndSaving()
         {
-            CheckMode(Mode.Saving, "EndSaving");
             m_Stream.Position = s_Header.Length;
             m_Writer.Write((int)(m_Stream.Length - s_Header.Length - 4));
             m_Writer.Flush();
-            byte[] data = m_Stream.ToArray();
-            m_Mode = Mode.None;
-            m_Writer = null;
-            m_Stream = null;
-            return data;
+            return m_Stream.ToArray();
         }
 
         /// <summary>
-        /// strict: true makes leaving an object (and EndLoading) throw if the data holds entries no
-        /// Serialize call read; false ignores them, so data with keys the classes no longer read loads.
+        /// strict: true throws on entries left unread when an object (or the root) ends; false ignores them.
         /// A null, short or malformed blob throws here (EndOfStreamException / InvalidDataException).
         /// </summary>
         public void BeginLoading(byte[] data, bool strict)
         {
-            m_Mode = Mode.None;
-            m_Scopes.Clear();
-            m_Writer = null;
             if (data == null)
             {
                 throw new InvalidDataException("Serializer: no data to load (null).");
@@ -138,17 +118,13 @@ namespace Bravibex
                 throw fault;
             }
             m_Scopes.Push(new Scope { Path = "", Entries = ReadEntries(m_Reader, (int)m_Stream.Position, data.Length, "") });
-            m_Mode = Mode.Loading;
+            m_Loading = true;
         }
 
         public void EndLoading()
         {
-            CheckMode(Mode.Loading, "EndLoading");
-            Scope root = m_Scopes.Pop();
-            m_Mode = Mode.None;
-            m_Reader = null;
-            m_Stream = null;
-            CheckAllRead(root);
+            m_Loading = false;
+            CheckAllRead(m_Scopes.Pop());
         }
 
         /// <summary>
@@ -156,7 +132,7 @@ namespace Bravibex
         /// </summary>
         public bool IsLoading()
         {
-            return m_Mode == Mode.Loading;
+            return m_Loading;
         }
         #endregion
 
@@ -171,7 +147,7 @@ namespace Bravibex
 
         public void Serialize(string key, ref bool value, bool defaultValue)
         {
-            if (Saving())
+            if (!m_Loading)
             {
                 WriteEntryHeader(key, EntryType.Bool);
                 m_Writer.Write(value);
@@ -192,7 +168,7 @@ namespace Bravibex
 
         public void Serialize(string key, ref int value, int defaultValue)
         {
-            if (Saving())
+            if (!m_Loading)
             {
                 WriteEntryHeader(key, EntryType.Int);
                 m_Writer.Write(value);
@@ -208,7 +184,7 @@ namespace Bravibex
         /// </summary>
         public void Serialize(string key, ref long value)
         {
-            if (Saving())
+            if (!m_Loading)
             {
                 WriteEntryHeader(key, EntryType.Long);
                 m_Writer.Write(value);
@@ -224,11 +200,10 @@ namespace Bravibex
         /// </summary>
         public void Serialize<T>(string key, ref T value, T defaultValue) where T : struct, Enum
         {
-            if (Saving())
+            if (!m_Loading)
             {
                 WriteEntryHeader(key, EntryType.Enum);
-                bool isUnsigned64 = Type.GetTypeCode(Enum.GetUnderlyingType(typeof(T))) == TypeCode.UInt64;
-                m_Writer.Write(isUnsigned64 ? unchecked((long)Convert.ToUInt64(value)) : Convert.ToInt64(value));
+                m_Writer.Write(Convert.ToInt64(value));
                 m_Writer.Write(value.ToString());
             }
             else
@@ -240,72 +215,47 @@ namespace Bravibex
 
         #region Objects
         /// <summary>
-        /// inPlace (loading only): true loads into the value as it is (a struct such as GameTicks
-        /// through ref, an existing object kept), false into a new T() that replaces it.
-        /// A missing key loads new T(); a saved null loads null.
+        /// inPlace (loading only): true loads into the value as it is (a struct such as GameTicks, an
+        /// existing object), false into a new T(). A missing key loads new T().
         /// </summary>
         public void Serialize<T>(string key, ref T value, bool inPlace) where T : ISerializable, new()
         {
-            if (Saving())
+            if (!m_Loading)
             {
-                WriteEntryHeader(key, value == null ? EntryType.Null : EntryType.Object);
-                if (value != null)
-                {
-                    WriteObjectBody(ref value);
-                }
+                WriteEntryHeader(key, EntryType.Object);
+                WriteObjectBody(ref value);
                 return;
             }
             Entry entry = SeekEntry(key, EntryType.Object);
-            if (entry == null)
+            if (entry == null || !inPlace || value == null)
             {
                 value = new T();
             }
-            else if (entry.Type == EntryType.Null)
+            if (entry != null)
             {
-                value = default(T);
-            }
-            else
-            {
-                if (!inPlace || value == null)
-                {
-                    value = new T();
-                }
                 ReadObjectBody(ref value, entry, key);
             }
         }
 
         /// <summary>
-        /// inPlace (loading only): true keeps the list object and loads its elements in place by
-        /// index (new T() past its end, trimmed to the saved count), false puts a new list of new T()
-        /// in its place. A missing key loads an empty list; a saved null list loads null.
+        /// inPlace (loading only): true loads into the list and its elements by index (new T() past
+        /// its end, trimmed to the saved count), false into a new list of new T(). A missing key
+        /// loads an empty list.
         /// </summary>
         public void Serialize<T>(string key, ref List<T> list, bool inPlace) where T : ISerializable, new()
         {
-            if (Saving())
+            if (!m_Loading)
             {
-                WriteEntryHeader(key, list == null ? EntryType.Null : EntryType.List);
-                if (list != null)
-                {
-                    WriteList(list, EntryType.Object);
-                }
+                WriteEntryHeader(key, EntryType.List);
+                WriteList(list, EntryType.Object);
                 return;
             }
             List<T> target = inPlace && list != null ? list : new List<T>();
             Entry entry = SeekEntry(key, EntryType.List);
-            if (entry == null || entry.Type == EntryType.Null)
-            {
-                target.Clear();
-                list = entry == null ? target : null;
-                return;
-            }
-            List<Entry> elements = ReadListElements(entry, key, EntryType.Object);
+            List<Entry> elements = entry == null ? new List<Entry>() : ReadListElements(entry, key, EntryType.Object);
             T[] items = new T[elements.Count];
             for (int i = 0; i < elements.Count; i++)
             {
-                if (elements[i].Type == EntryType.Null)
-                {
-                    continue;
-                }
                 items[i] = i < target.Count && target[i] != null ? target[i] : new T();
                 ReadObjectBody(ref items[i], elements[i], key + "[" + i + "]");
             }
@@ -316,73 +266,45 @@ namespace Bravibex
 
         /// <summary>
         /// Saves GetTypeEnum() with the object; loading makes the object with factory(typeEnum) and
-        /// then loads its fields. A missing key or a saved null loads null.
+        /// then loads its fields. A missing key loads null.
         /// </summary>
         public void Serialize<T>(string key, ref T value, Func<int, T> factory) where T : class, ISerializablePolymorphic
         {
-            if (Saving())
+            if (!m_Loading)
             {
-                WriteEntryHeader(key, value == null ? EntryType.Null : EntryType.Polymorphic);
-                if (value != null)
-                {
-                    WritePolymorphicBody(value);
-                }
+                WriteEntryHeader(key, EntryType.Polymorphic);
+                WritePolymorphicBody(value);
                 return;
             }
             Entry entry = SeekEntry(key, EntryType.Polymorphic);
-            value = entry == null || entry.Type == EntryType.Null ? null : ReadPolymorphicBody(entry, factory, key);
+            value = entry == null ? null : ReadPolymorphicBody(entry, factory, key);
         }
 
         /// <summary>
-        /// A list of polymorphic objects, each made by factory(typeEnum) on loading (null elements
-        /// stay null). A missing key loads an empty list; a saved null list loads null.
+        /// A list of polymorphic objects, each made by factory(typeEnum) on loading. A missing key
+        /// loads an empty list.
         /// </summary>
         public void Serialize<T>(string key, ref List<T> list, Func<int, T> factory) where T : class, ISerializablePolymorphic
         {
-            if (Saving())
+            if (!m_Loading)
             {
-                WriteEntryHeader(key, list == null ? EntryType.Null : EntryType.List);
-                if (list != null)
-                {
-                    WriteList(list, EntryType.Polymorphic);
-                }
+                WriteEntryHeader(key, EntryType.List);
+                WriteList(list, EntryType.Polymorphic);
                 return;
             }
             Entry entry = SeekEntry(key, EntryType.List);
-            if (entry == null || entry.Type == EntryType.Null)
-            {
-                list = entry == null ? new List<T>() : null;
-                return;
-            }
-            List<Entry> elements = ReadListElements(entry, key, EntryType.Polymorphic);
-            List<T> loaded = new List<T>(elements.Count);
+            List<Entry> elements = entry == null ? new List<Entry>() : ReadListElements(entry, key, EntryType.Polymorphic);
+            list = new List<T>(elements.Count);
             for (int i = 0; i < elements.Count; i++)
             {
-                loaded.Add(elements[i].Type == EntryType.Null ? null : ReadPolymorphicBody(elements[i], factory, key + "[" + i + "]"));
+                list.Add(ReadPolymorphicBody(elements[i], factory, key + "[" + i + "]"));
             }
-            list = loaded;
         }
         #endregion
 
         #region Saving
-        /// <summary>
-        /// True while saving, false while loading; throws outside BeginSaving/BeginLoading.
-        /// </summary>
-        private bool Saving()
-        {
-            if (m_Mode == Mode.None)
-            {
-                throw new InvalidOperationException("Serializer: Serialize needs BeginSaving or BeginLoading first.");
-            }
-            return m_Mode == Mode.Saving;
-        }
-
         private void WriteEntryHeader(string key, EntryType type)
         {
-            if (key == null)
-            {
-                throw new ArgumentNullException(nameof(key));
-            }
             m_Writer.Write((byte)type);
             m_Writer.Write(key);
         }
@@ -412,18 +334,13 @@ namespace Bravibex
             for (int i = 0; i < list.Count; i++)
             {
                 T item = list[i];
-                if (item == null)
+                m_Writer.Write((byte)elementType);
+                if (elementType == EntryType.Polymorphic)
                 {
-                    m_Writer.Write((byte)EntryType.Null);
-                }
-                else if (elementType == EntryType.Polymorphic)
-                {
-                    m_Writer.Write((byte)EntryType.Polymorphic);
                     WritePolymorphicBody((ISerializablePolymorphic)item);
                 }
                 else
                 {
-                    m_Writer.Write((byte)EntryType.Object);
                     WriteObjectBody(ref item);
                 }
             }
@@ -435,34 +352,20 @@ namespace Bravibex
         #endregion
 
         #region Loading
-        private void CheckMode(Mode expected, string call)
-        {
-            if (m_Mode != expected)
-            {
-                throw new InvalidOperationException("Serializer: " + call + " needs " + (expected == Mode.Saving ? "BeginSaving" : "BeginLoading") + " first.");
-            }
-        }
-
         /// <summary>
         /// Finds the first unread entry with the key in the current object and puts the reader at
-        /// its value; null if there is none. Throws if it holds another type (Null passes for
-        /// objects and lists).
+        /// its value; null if there is none. Throws if it holds another type.
         /// </summary>
         private Entry SeekEntry(string key, EntryType type)
         {
-            if (key == null)
-            {
-                throw new ArgumentNullException(nameof(key));
-            }
             Scope scope = m_Scopes.Peek();
-            bool nullable = type == EntryType.Object || type == EntryType.Polymorphic || type == EntryType.List;
             foreach (Entry entry in scope.Entries)
             {
                 if (entry.Read || entry.Key != key)
                 {
                     continue;
                 }
-                if (entry.Type != type && !(nullable && entry.Type == EntryType.Null))
+                if (entry.Type != type)
                 {
                     throw new InvalidDataException("Serializer: '" + JoinPath(scope.Path, key) + "' holds " + entry.Type + ", not " + type + ".");
                 }
@@ -485,10 +388,6 @@ namespace Bravibex
 
         private T ReadPolymorphicBody<T>(Entry entry, Func<int, T> factory, string name) where T : class, ISerializablePolymorphic
         {
-            if (factory == null)
-            {
-                throw new ArgumentNullException(nameof(factory));
-            }
             T value = factory(entry.TypeEnum);
             if (value == null)
             {
@@ -512,7 +411,7 @@ namespace Bravibex
             for (int i = 0; i < count; i++)
             {
                 Entry element = ReadEntry(m_Reader, entry.End, false, path);
-                if (element.Type != elementType && element.Type != EntryType.Null)
+                if (element.Type != elementType)
                 {
                     throw new InvalidDataException("Serializer: '" + path + "[" + i + "]' holds " + element.Type + ", not " + elementType + ".");
                 }
@@ -618,11 +517,10 @@ namespace Bravibex
             }
             switch (entry.Type)
             {
-                case EntryType.Null:
                 case EntryType.Bool:
                 case EntryType.Int:
                 case EntryType.Long:
-                    int size = entry.Type == EntryType.Bool ? 1 : entry.Type == EntryType.Int ? 4 : entry.Type == EntryType.Long ? 8 : 0;
+                    int size = entry.Type == EntryType.Bool ? 1 : entry.Type == EntryType.Int ? 4 : 8;
                     entry.Start = (int)reader.BaseStream.Position;
                     Require(reader, size, end, path);
                     reader.BaseStream.Position += size;
@@ -700,10 +598,6 @@ namespace Bravibex
         /// </summary>
         public static string ToDebugString(byte[] data)
         {
-            if (data == null)
-            {
-                return "(null)";
-            }
             StringBuilder text = new StringBuilder();
             try
             {
@@ -734,9 +628,6 @@ namespace Bravibex
                 reader.BaseStream.Position = entry.Start;
                 switch (entry.Type)
                 {
-                    case EntryType.Null:
-                        text.Append("null\n");
-                        break;
                     case EntryType.Bool:
                         text.Append("bool = ").Append(reader.ReadBoolean() ? "true" : "false").Append('\n');
                         break;
