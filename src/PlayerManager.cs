@@ -247,8 +247,6 @@ public class PlayerManager : IManager
             m_CurrentPlayerSpawnPoint = playerSpawnPoints.Find((spawnPoint) => spawnPoint.Index == m_SpawnPlayerAtAfterLoad.Value.Index);
             m_SpawnPlayerAtAfterLoad = null;
             m_PlayerController.Reset(m_CurrentPlayerSpawnPoint.transform.position);
-            // Replaces the move still pending from the last tick, which would carry the player back.
-            m_PlayerController.Rigidbody.MovePosition(m_CurrentPlayerSpawnPoint.transform.position);
         }
     }
 

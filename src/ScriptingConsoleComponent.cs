@@ -35,14 +35,7 @@ public class ScriptingConsoleComponent : MonoBehaviour
         }
 
         m_SentCommands.Add(text);
-        try
-        {
-            ScriptingManager.Get().CallScriptString(text);
-        }
-        catch (MoonSharp.Interpreter.InterpreterException e)
-        {
-            Debug.LogError(e.DecoratedMessage);
-        }
+        ScriptingManager.Get().CallScriptString(text);
 
         TextField.text = "";
         PhysicsManager.Get().SetPhysicsSimulationPaused(false);

@@ -510,7 +510,7 @@ public class StatisticManager : IManager
             if (!Int32.TryParse(splits[1], out resultID))
             {
                 Debug.LogError("Requested UID is not of Int32 type: " + webRequest.downloadHandler.text);
-                resultCallback(resultID);
+                resultCallback(-1);
                 yield break;
             }
 

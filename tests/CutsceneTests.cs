@@ -16,6 +16,7 @@ public class CutsceneTests
             shelter = go.AddComponent<ShelterCutSceneHandler>();
             clip = go.AddComponent<Animator>();
             EntityTests.F(shelter, "m_ShelterAnimator", clip);
+            EntityTests.F(shelter, "m_PloRelativePositionPostShelterScene", new Vector3(6, -0.5f, 0));
             var oth = go.AddComponent<SpriteRenderer>();
             oth.material = new Material();
             EntityTests.F(shelter, "m_OthAnimationSpriteRenderer", oth);
@@ -50,6 +51,8 @@ public class CutsceneTests
         GameBoot.RunUntil(() => pm.AcceptPlayerInput);
         Assert.True(plo.enabled);
         Assert.False(pc.DashAvailable);
+        // The clip left the player beside the shelter, at its offset from it.
+        Assert.Equal(3f, pc.transform.position.x, 2);
     }
 
     [Fact]

@@ -199,6 +199,8 @@ public class EntityTests
         GameBoot.Run(120);
         var carried = (List<SpriteRenderer>)F(pc, "m_KeyRenderers");
         Assert.Equal(3, carried.Count);
+        // Carried spirits circle close to the player, wherever they were picked up.
+        Assert.All(carried, key => Assert.InRange((key.transform.position - pc.transform.position).magnitude, 0f, 1f));
         Assert.False(pm.RegainDashOnGroundContact);
         Walk(pc, -1);
         GameBoot.RunUntil(() => pm.RegainDashOnGroundContact, 400);

@@ -97,25 +97,24 @@ public class LuaConsoleTests
         Assert.True(console.ConsoleCore.activeSelf);
         Assert.True(PhysicsPaused());
 
-        var log = CaptureLog(() =>
-        {
-            type("Print('a')");
-            type("Missing()");
-        });
-        Assert.Contains(("LUA: a", LogType.Log), log);
-        // A missing global reports MoonSharp's error and the console goes on (the line toggled it).
-        Assert.Contains(log, entry => entry.Item2 == LogType.Error && entry.Item1.EndsWith("): attempt to call a nil value"));
-        Assert.DoesNotContain(log, entry => entry.Item2 == LogType.Exception);
+        // A missing global throws out of Update: the engine logs it and goes on, and the line stays in the
+        // field with the console still open.
+        var log = CaptureLog(() => type("Missing()"));
+        Assert.Contains(log, entry => entry.Item2 == LogType.Exception && entry.Item1.EndsWith("attempt to call a nil value"));
         Assert.True(console.ConsoleCore.activeSelf);
+        Assert.Equal("Missing()", console.TextField.text);
+        log = CaptureLog(() => type("Print('a')"));
+        Assert.Contains(("LUA: a", LogType.Log), log);
+        Assert.False(console.ConsoleCore.activeSelf);
         Assert.Equal("", console.TextField.text);
 
         press(KeyCode.UpArrow);
-        Assert.Equal("Missing()", console.TextField.text);
-        press(KeyCode.UpArrow);
-        press(KeyCode.UpArrow);
         Assert.Equal("Print('a')", console.TextField.text);
-        press(KeyCode.DownArrow);
+        press(KeyCode.UpArrow);
+        press(KeyCode.UpArrow);
         Assert.Equal("Missing()", console.TextField.text);
+        press(KeyCode.DownArrow);
+        Assert.Equal("Print('a')", console.TextField.text);
         press(KeyCode.DownArrow);
         Assert.Equal("", console.TextField.text);
 
@@ -126,6 +125,8 @@ public class LuaConsoleTests
         press(KeyCode.LeftControl);
         Assert.Equal("x = SetDebugSound", console.TextField.text);
 
+        type("");
+        Assert.True(console.ConsoleCore.activeSelf);
         press(KeyCode.Escape);
         Assert.False(console.ConsoleCore.activeSelf);
         Assert.False(PhysicsPaused());

@@ -154,17 +154,20 @@ public class StatisticsTests : IDisposable
     [Fact]
     public void WrongAnswerOrNoServerLogsTheErrorAndLeavesIdAtMinusOne()
     {
-        var wrong = new TcpListener(IPAddress.Loopback, 0);
-        wrong.Start();
-        wrong.AcceptTcpClientAsync().ContinueWith(t =>
+        foreach (var (answer, error) in new[] { ("welcome", "Requested answer is in wrong format: welcome"), ("UID:seven", "Requested UID is not of Int32 type: UID:seven") })
         {
-            using TcpClient client = t.Result;
-            client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 7\r\nConnection: close\r\n\r\nwelcome"));
-        });
-        Boot("http://127.0.0.1:" + ((IPEndPoint)wrong.LocalEndpoint).Port);
-        GameBoot.RunUntilAnswered(() => Logged("Requested answer is in wrong format: welcome") > 0);
-        wrong.Stop();
-        Assert.Equal(-1, PlayerPrefs.GetInt("userID", 0));
+            var wrong = new TcpListener(IPAddress.Loopback, 0);
+            wrong.Start();
+            wrong.AcceptTcpClientAsync().ContinueWith(t =>
+            {
+                using TcpClient client = t.Result;
+                client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + answer.Length + "\r\nConnection: close\r\n\r\n" + answer));
+            });
+            Boot("http://127.0.0.1:" + ((IPEndPoint)wrong.LocalEndpoint).Port);
+            GameBoot.RunUntilAnswered(() => Logged(error) > 0);
+            wrong.Stop();
+            Assert.Equal(-1, PlayerPrefs.GetInt("userID", 0));
+        }
 
         Boot("http://127.0.0.1:9");
         GameBoot.RunUntilAnswered(() => Logged("Error trying to get request UID") > 0);

@@ -137,7 +137,16 @@ namespace UnityEngine
         public Vector3 position
         {
             get { return m_Parent == null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition); }
-            set { m_LocalPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value); }
+            set
+            {
+                m_LocalPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value);
+                // A body placed this way stays there: the move it had queued for the next step is dropped.
+                Rigidbody2D body = m_GameObject == null ? null : m_GameObject.GetComponent<Rigidbody2D>();
+                if (body != null)
+                {
+                    body.Internal_DropPendingMove();
+                }
+            }
         }
 
         public Quaternion rotation
