@@ -93,8 +93,7 @@ namespace Bravibex
 
         public byte[] EndSaving()
         {
-            m_Stream.Position = s_Header.Length;
-            m_Writer.Write((int)(m_Stream.Length - s_Header.Length - 4));
+            WriteLengthSince(s_Header.Length);
             m_Writer.Flush();
             return m_Stream.ToArray();
         }
@@ -314,6 +313,14 @@ namespace Bravibex
             long lengthPosition = m_Stream.Position;
             m_Writer.Write(0);
             value.Serialize(this);
+            WriteLengthSince(lengthPosition);
+        }
+
+        /// <summary>
+        /// Fills the int32 length reserved at lengthPosition with the byte count written after it.
+        /// </summary>
+        private void WriteLengthSince(long lengthPosition)
+        {
             long end = m_Stream.Position;
             m_Stream.Position = lengthPosition;
             m_Writer.Write((int)(end - lengthPosition - 4));
@@ -344,10 +351,7 @@ namespace Bravibex
                     WriteObjectBody(ref item);
                 }
             }
-            long end = m_Stream.Position;
-            m_Stream.Position = lengthPosition;
-            m_Writer.Write((int)(end - lengthPosition - 4));
-            m_Stream.Position = end;
+            WriteLengthSince(lengthPosition);
         }
         #endregion
 
@@ -550,7 +554,7 @@ namespace Bravibex
                     reader.BaseStream.Position += length;
                     break;
                 default:
-                    throw new InvalidDataException("Serializer: unknown type " + (byte)entry.Type + " at byte " + typePosition + (path == "" ? "" : " in '" + path + "'") + ".");
+                    throw new InvalidDataException("Serializer: unknown type " + (byte)entry.Type + " at byte " + typePosition + InPath(path) + ".");
             }
             entry.End = (int)reader.BaseStream.Position;
             return entry;
@@ -561,8 +565,16 @@ namespace Bravibex
             long position = reader.BaseStream.Position;
             if (position + count > end)
             {
-                throw new EndOfStreamException("Serializer: data ends early" + (path == "" ? "" : " in '" + path + "'") + ": " + count + " bytes needed at byte " + position + ", " + (end - position) + " left.");
+                throw new EndOfStreamException("Serializer: data ends early" + InPath(path) + ": " + count + " bytes needed at byte " + position + ", " + (end - position) + " left.");
             }
+        }
+
+        /// <summary>
+        /// Where a fault lies, for its message: " in 'path'", or nothing at the root.
+        /// </summary>
+        private static string InPath(string path)
+        {
+            return path == "" ? "" : " in '" + path + "'";
         }
 
         private static string ReadString(BinaryReader reader, int end, string path)
@@ -579,12 +591,12 @@ namespace Bravibex
             }
             catch (FormatException e)
             {
-                throw new InvalidDataException("Serializer: bad string at byte " + position + (path == "" ? "" : " in '" + path + "'") + ": " + e.Message);
+                throw new InvalidDataException("Serializer: bad string at byte " + position + InPath(path) + ": " + e.Message);
             }
             if (text == null || reader.BaseStream.Position > end)
             {
                 reader.BaseStream.Position = position;
-                throw new EndOfStreamException("Serializer: data ends early" + (path == "" ? "" : " in '" + path + "'") + ": the string at byte " + position + " runs past the end at byte " + end + ".");
+                throw new EndOfStreamException("Serializer: data ends early" + InPath(path) + ": the string at byte " + position + " runs past the end at byte " + end + ".");
             }
             return text;
         }

@@ -88,13 +88,9 @@ namespace UnityEngine
             List<T> result = new List<T>();
             foreach (Object asset in LoadAllAssets())
             {
-                if (asset is T typed)
+                if (BundleReader.Fit(asset, typeof(T)) is T typed)
                 {
                     result.Add(typed);
-                }
-                else if (asset is GameObject go && typeof(Component).IsAssignableFrom(typeof(T)) && go.GetComponent(typeof(T)) is T component)
-                {
-                    result.Add(component);
                 }
             }
             return result.ToArray();
@@ -484,7 +480,7 @@ namespace UnityEngine
             return null;
         }
 
-        private static Object Fit(Object candidate, Type type)
+        internal static Object Fit(Object candidate, Type type)
         {
             if (candidate.m_Destroyed)
             {

@@ -155,28 +155,33 @@ namespace UnityEngine
         // Depth first from this object, through objects whose activeSelf chain is on.
         public T GetComponentInChildren<T>()
         {
-            List<T> result = new List<T>();
-            CollectInChildren(this, result);
-            return result.Count > 0 ? result[0] : default(T);
+            FindInChildren(this, out T found);
+            return found;
         }
 
-        private static void CollectInChildren<T>(GameObject go, List<T> result)
+        private static bool FindInChildren<T>(GameObject go, out T found)
         {
+            found = default(T);
             if (!go.Internal_ActiveChain)
             {
-                return;
+                return false;
             }
             foreach (Component c in go.m_Components)
             {
                 if (c is T typed)
                 {
-                    result.Add(typed);
+                    found = typed;
+                    return true;
                 }
             }
             foreach (Transform child in go.m_Transform.m_Children)
             {
-                CollectInChildren(child.m_GameObject, result);
+                if (FindInChildren(child.m_GameObject, out found))
+                {
+                    return true;
+                }
             }
+            return false;
         }
 
         public T AddComponent<T>() where T : Component

@@ -1,6 +1,7 @@
 // Stand-in for Unity's math types (Mathf, Random, AnimationCurve, Keyframe); written for this project, not Unity's code.
 // The other math types live in MathVectors.cs (Vector2, Vector3, Quaternion) and MathShapes.cs (Color, Rect, Bounds).
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -152,19 +153,8 @@ namespace UnityEngine
             get => (Keyframe[])m_Keys.Clone();
             set
             {
-                Keyframe[] copy = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-                Keyframe[] sorted = new Keyframe[copy.Length];
-                int[] order = new int[copy.Length];
-                for (int i = 0; i < order.Length; i++)
-                {
-                    order[i] = i;
-                }
-                Array.Sort(order, (a, b) => copy[a].time != copy[b].time ? copy[a].time.CompareTo(copy[b].time) : a.CompareTo(b));
-                for (int i = 0; i < order.Length; i++)
-                {
-                    sorted[i] = copy[order[i]];
-                }
-                m_Keys = sorted;
+                // A stable sort: keys at the same time keep their given order.
+                m_Keys = value == null ? new Keyframe[0] : value.OrderBy(k => k.time).ToArray();
             }
         }
 

@@ -143,7 +143,7 @@ namespace UnityEngine
             else if (gap <= Geometry2D.k_ContactTolerance)
             {
                 // Starts touching: a hit only when moving into the surface.
-                if (Geometry2D.Dot(d, normal) >= 0f)
+                if (Vector2.Dot(d, normal) >= 0f)
                 {
                     return false;
                 }

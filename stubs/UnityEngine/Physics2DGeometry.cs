@@ -53,7 +53,7 @@ namespace UnityEngine
         // Half length of the shape's projection on a unit axis (boxes only).
         public float ProjectedRadius(Vector2 axis)
         {
-            return half.x * Math.Abs(Geometry2D.Dot(axisX, axis)) + half.y * Math.Abs(Geometry2D.Dot(axisY, axis));
+            return half.x * Math.Abs(Vector2.Dot(axisX, axis)) + half.y * Math.Abs(Vector2.Dot(axisY, axis));
         }
     }
 
@@ -61,11 +61,6 @@ namespace UnityEngine
     {
         // Tolerance under which shapes count as touching (overlap tests include touching).
         public const float k_ContactTolerance = 1e-4f;
-
-        public static float Dot(Vector2 a, Vector2 b)
-        {
-            return a.x * b.x + a.y * b.y;
-        }
 
         public static Vector2 Rotate(Vector2 v, float angleDegrees)
         {
@@ -115,8 +110,8 @@ namespace UnityEngine
         public static float PointToBox(Vector2 p, Shape2D box, out Vector2 normal, out Vector2 point)
         {
             Vector2 rel = p - box.center;
-            float lx = Dot(rel, box.axisX);
-            float ly = Dot(rel, box.axisY);
+            float lx = Vector2.Dot(rel, box.axisX);
+            float ly = Vector2.Dot(rel, box.axisY);
             float dx = Math.Abs(lx) - box.half.x;
             float dy = Math.Abs(ly) - box.half.y;
             float sx = lx < 0f ? -1f : 1f;
@@ -176,7 +171,7 @@ namespace UnityEngine
             for (int i = 0; i < 4; i++)
             {
                 Vector2 axis = GetSatAxis(a, b, i);
-                float d = Dot(delta, axis);
+                float d = Vector2.Dot(delta, axis);
                 float gap = Math.Abs(d) - a.ProjectedRadius(axis) - b.ProjectedRadius(axis);
                 if (gap > best)
                 {
@@ -216,24 +211,24 @@ namespace UnityEngine
             float maxB = float.NegativeInfinity;
             for (int i = 0; i < 4; i++)
             {
-                minA = Math.Min(minA, Dot(BoxCorner(a, i), normal));
-                maxB = Math.Max(maxB, Dot(BoxCorner(b, i), normal));
+                minA = Math.Min(minA, Vector2.Dot(BoxCorner(a, i), normal));
+                maxB = Math.Max(maxB, Vector2.Dot(BoxCorner(b, i), normal));
             }
             float aLo = float.PositiveInfinity, aHi = float.NegativeInfinity;
             float bLo = float.PositiveInfinity, bHi = float.NegativeInfinity;
             for (int i = 0; i < 4; i++)
             {
                 Vector2 ca = BoxCorner(a, i);
-                if (Dot(ca, normal) <= minA + tolerance)
+                if (Vector2.Dot(ca, normal) <= minA + tolerance)
                 {
-                    float t = Dot(ca, tangent);
+                    float t = Vector2.Dot(ca, tangent);
                     aLo = Math.Min(aLo, t);
                     aHi = Math.Max(aHi, t);
                 }
                 Vector2 cb = BoxCorner(b, i);
-                if (Dot(cb, normal) >= maxB - tolerance)
+                if (Vector2.Dot(cb, normal) >= maxB - tolerance)
                 {
-                    float t = Dot(cb, tangent);
+                    float t = Vector2.Dot(cb, tangent);
                     bLo = Math.Min(bLo, t);
                     bHi = Math.Max(bHi, t);
                 }
@@ -265,8 +260,8 @@ namespace UnityEngine
         {
             distance = 0f;
             Vector2 m = origin - center;
-            float b = Dot(m, d);
-            float c = Dot(m, m) - radius * radius;
+            float b = Vector2.Dot(m, d);
+            float c = Vector2.Dot(m, m) - radius * radius;
             if (c > 0f && b > 0f)
             {
                 return false;
@@ -286,32 +281,36 @@ namespace UnityEngine
             distance = 0f;
             float enter = float.NegativeInfinity;
             float exit = float.PositiveInfinity;
-            for (int i = 0; i < 2; i++)
+            if (!ClipSlab(origin.x, d.x, hx, 1e-12f, ref enter, ref exit) || !ClipSlab(origin.y, d.y, hy, 1e-12f, ref enter, ref exit))
             {
-                float o = i == 0 ? origin.x : origin.y;
-                float v = i == 0 ? d.x : d.y;
-                float h = i == 0 ? hx : hy;
-                if (Math.Abs(v) < 1e-12f)
-                {
-                    if (Math.Abs(o) > h)
-                    {
-                        return false;
-                    }
-                    continue;
-                }
-                float t0 = (-h - o) / v;
-                float t1 = (h - o) / v;
-                if (t0 > t1)
-                {
-                    (t0, t1) = (t1, t0);
-                }
-                enter = Math.Max(enter, t0);
-                exit = Math.Min(exit, t1);
-                if (enter > exit)
-                {
-                    return false;
-                }
+                return false;
             }
+            return EntryDistance(enter, exit, out distance);
+        }
+
+        // Narrows [enter, exit] to the times at which p + v * t lies within [-reach, reach]; false once that is empty
+        // (a v under eps counts as parallel: always inside or never).
+        private static bool ClipSlab(float p, float v, float reach, float eps, ref float enter, ref float exit)
+        {
+            if (Math.Abs(v) < eps)
+            {
+                return !(Math.Abs(p) > reach);
+            }
+            float t0 = (-reach - p) / v;
+            float t1 = (reach - p) / v;
+            if (t0 > t1)
+            {
+                (t0, t1) = (t1, t0);
+            }
+            enter = Math.Max(enter, t0);
+            exit = Math.Min(exit, t1);
+            return !(enter > exit);
+        }
+
+        // A sweep ahead of the start hits at its entry (0 when it starts inside).
+        private static bool EntryDistance(float enter, float exit, out float distance)
+        {
+            distance = 0f;
             if (exit < 0f)
             {
                 return false;
@@ -324,8 +323,8 @@ namespace UnityEngine
         private static bool RayRoundedBox(Vector2 origin, Vector2 d, Shape2D box, float radius, out float distance)
         {
             Vector2 rel = origin - box.center;
-            Vector2 lo = new Vector2(Dot(rel, box.axisX), Dot(rel, box.axisY));
-            Vector2 ld = new Vector2(Dot(d, box.axisX), Dot(d, box.axisY));
+            Vector2 lo = new Vector2(Vector2.Dot(rel, box.axisX), Vector2.Dot(rel, box.axisY));
+            Vector2 ld = new Vector2(Vector2.Dot(d, box.axisX), Vector2.Dot(d, box.axisY));
             distance = float.PositiveInfinity;
             if (RaySlab(lo, ld, box.half.x + radius, box.half.y, out float t))
             {
@@ -359,36 +358,12 @@ namespace UnityEngine
             for (int i = 0; i < 4; i++)
             {
                 Vector2 axis = GetSatAxis(a, b, i);
-                float p = Dot(delta, axis);
-                float reach = a.ProjectedRadius(axis) + b.ProjectedRadius(axis);
-                float v = Dot(d, axis);
-                if (Math.Abs(v) < 1e-9f)
-                {
-                    if (Math.Abs(p) > reach)
-                    {
-                        return false;
-                    }
-                    continue;
-                }
-                float t0 = (-reach - p) / v;
-                float t1 = (reach - p) / v;
-                if (t0 > t1)
-                {
-                    (t0, t1) = (t1, t0);
-                }
-                first = Math.Max(first, t0);
-                last = Math.Min(last, t1);
-                if (first > last)
+                if (!ClipSlab(Vector2.Dot(delta, axis), Vector2.Dot(d, axis), a.ProjectedRadius(axis) + b.ProjectedRadius(axis), 1e-9f, ref first, ref last))
                 {
                     return false;
                 }
             }
-            if (last < 0f)
-            {
-                return false;
-            }
-            distance = Math.Max(0f, first);
-            return true;
+            return EntryDistance(first, last, out distance);
         }
     }
 }

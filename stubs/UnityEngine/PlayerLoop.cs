@@ -239,7 +239,7 @@ namespace UnityEngine
             {
                 return found;
             }
-            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object); t = t.BaseType)
+            for (Type t = type; t != null && !SerializedFields.IsEngineBase(t); t = t.BaseType)
             {
                 foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -296,7 +296,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
             {
-                if (mb.m_Started && mb.m_OnEnableSent && mb.isActiveAndEnabled && FindMethod(mb.GetType(), message, 0) != null)
+                if (mb.m_Started && mb.m_OnEnableSent && mb.isActiveAndEnabled)
                 {
                     Internal_SendMessage(mb, message);
                 }
