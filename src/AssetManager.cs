@@ -115,11 +115,16 @@ public class AssetManager : IManager
 
     public void TryLoadAssetBundleForLevel(LevelID level, Action callback = null)
     {
-        // An already loaded level completes at once, so repeated requests never load the same
-        // bundle twice.
+        // An already loaded level completes at once, and a request for a level still loading
+        // waits for that load, so repeated requests never load the same bundle twice.
         if (m_LevelAssetBundles.ContainsKey(level))
         {
             callback?.Invoke();
+            return;
+        }
+        if (m_LoadingLevelCallbacks.ContainsKey(level))
+        {
+            m_LoadingLevelCallbacks[level] += callback;
             return;
         }
 
@@ -136,13 +141,16 @@ public class AssetManager : IManager
 
         // Loading runs as a coroutine on GameCore, which must be able to run coroutines while it
         // completes.
-        GameCore.Get().StartCoroutine(C_LoadAssetBundleForLevel(level, levelData, callback));       
+        m_LoadingLevelCallbacks.Add(level, callback);
+        GameCore.Get().StartCoroutine(C_LoadAssetBundleForLevel(level, levelData));       
     }
 
-    System.Collections.IEnumerator C_LoadAssetBundleForLevel(LevelID level, AssetDataLevels.LevelData levelData, Action callback = null)
+    System.Collections.IEnumerator C_LoadAssetBundleForLevel(LevelID level, AssetDataLevels.LevelData levelData)
     {
         AssetBundleCreateRequest request = AssetBundle.LoadFromFileAsync(Path.Combine(Application.streamingAssetsPath, PATH_LEVEL_BUNDLES + levelData.AssetBundleName));
         yield return new WaitUntil(() => request.isDone);
+        Action callback = m_LoadingLevelCallbacks[level];
+        m_LoadingLevelCallbacks.Remove(level);
 
         if (request.assetBundle == null)
         {
@@ -171,6 +179,8 @@ public class AssetManager : IManager
     }
 
     private Dictionary<LevelID, AssetBundle> m_LevelAssetBundles = new Dictionary<LevelID, AssetBundle>();
+    // The callbacks of every request for a level whose bundle is still loading.
+    private Dictionary<LevelID, Action> m_LoadingLevelCallbacks = new Dictionary<LevelID, Action>();
 
     private Dictionary<AssetDataObjectType, IAssetDataObject> m_AssetDataObjects = new Dictionary<AssetDataObjectType, IAssetDataObject>();
     private AssetBundle m_GeneralAssetBundle;

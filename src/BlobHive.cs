@@ -33,16 +33,17 @@ public class BlobHive : MonoBehaviour
     #region MONOBEHAVIOUR
     public void Start()
     {
-        // A null result is logged but still dereferenced below, so a scene that is not listed
-        // throws here.
+        // A null result is logged and leaves level and area unset; the blobs are still set up.
         var levelLevelIDandAreaID = AssetManager.GetAssetData<AssetDataLevels>().GetLevelDataForGameObject(this.gameObject);
         if (levelLevelIDandAreaID == null)
         {
             Debug.LogError("Could not set level & area for BlobHive as scene " + gameObject.scene.name + " is not part of levelDataDictionary");
         }
-
-        m_LevelID = levelLevelIDandAreaID.Value.Item1;
-        m_AreaID = levelLevelIDandAreaID.Value.Item2;
+        else
+        {
+            m_LevelID = levelLevelIDandAreaID.Value.Item1;
+            m_AreaID = levelLevelIDandAreaID.Value.Item2;
+        }
 
         // Each blob learns its hive and its list index, so a blob's ID matches its position in
         // m_Blobs.

@@ -92,13 +92,13 @@ public class FinalCutSceneHandler : MonoBehaviour
         m_DeathsText.text = deathText;
 
         System.TimeSpan t = System.TimeSpan.FromSeconds(StatisticManager.Get().GetTimeTotal());
-        // The hh format wraps at 24 hours, so 90000 seconds (25 h) displays as 01:00:00.
-        var timeText = "<b>Time</b>\nTotal: " + t.ToString(@"hh\:mm\:ss") + " \n";
+        // Hours are the total hours, so 90000 seconds (25 h) displays as 25:00:00.
+        var timeText = "<b>Time</b>\nTotal: " + ((int)t.TotalHours).ToString("00") + t.ToString(@"\:mm\:ss") + " \n";
         for (int i = 0; i < 3; i++)
         {
             var area = (AreaID)i;
             System.TimeSpan te = System.TimeSpan.FromSeconds(StatisticManager.Get().GetTimeForArea(area));
-            timeText = timeText + "Time Chapter " + (i + 1) + " : " + te.ToString(@"hh\:mm\:ss") + "\n";
+            timeText = timeText + "Time Chapter " + (i + 1) + " : " + ((int)te.TotalHours).ToString("00") + te.ToString(@"\:mm\:ss") + "\n";
         }
 
         m_TimeText.text = timeText;

@@ -53,7 +53,7 @@ public class GameCore : MonoBehaviour
         InitializeCoreManagers();
     }
 
-    void Destroy()
+    void OnDestroy()
     {
         s_Instance = null;
 
@@ -68,11 +68,6 @@ public class GameCore : MonoBehaviour
         if (!m_Initialized)
         {
             return;
-        }
-
-        if (AcceptKeyboardInput() && Input.GetKeyDown(KeyCode.End))
-        {
-            m_EnableDebugDrawing = !m_EnableDebugDrawing;
         }
 
         if (!m_Paused)
@@ -108,6 +103,12 @@ public class GameCore : MonoBehaviour
         if (!m_Initialized)
         {
             return;
+        }
+
+        // Key-down state lasts one frame, so it is read once per frame here, not per fixed step.
+        if (AcceptKeyboardInput() && Input.GetKeyDown(KeyCode.End))
+        {
+            m_EnableDebugDrawing = !m_EnableDebugDrawing;
         }
 
         OnFrameManagers();
@@ -313,7 +314,7 @@ public class GameCore : MonoBehaviour
     private void UninitializeManagers()
     {
         //Uninitialize the managers
-        for (int i = (int)ManagerType.Count - 1; i > 0; --i)
+        for (int i = (int)ManagerType.Count - 1; i >= 0; --i)
         {
             m_Managers[i].Uninitialize();
         }

@@ -72,6 +72,7 @@ public class MenuHandler : MonoBehaviour
     private const int LEADERBOARD_PAGE_SIZE = 5;
     private const int LEADERBOARD_MAX_SIZE = 25;
     private int LeaderBoardEndRank = 4;
+    private Dictionary<MenuOption, Coroutine> m_RunningFades = new Dictionary<MenuOption, Coroutine>();
     /// <summary>
     /// All three contexts are snapped without animation at startup so that only the normal mode
     /// context is visible and active.
@@ -116,8 +117,8 @@ public class MenuHandler : MonoBehaviour
         // share the context background, so switching between them leaves it untouched.
         var fadeBG = !((previousMenuOption == MenuOption.NormalMode) == (option == MenuOption.NormalMode));
 
-        StartCoroutine(C_FadeMenuOption(previousMenuOption, FadeMode.Out, fadeBG, playAnimation));
-        StartCoroutine(C_FadeMenuOption(option, FadeMode.In, fadeBG, playAnimation));
+        RestartFade(previousMenuOption, FadeMode.Out, fadeBG, playAnimation);
+        RestartFade(option, FadeMode.In, fadeBG, playAnimation);
         
         if(CurrentMenuOption == MenuOption.ArcadeMode && m_NeedsLeaderboardUpdate)
         {
@@ -189,6 +190,19 @@ public class MenuHandler : MonoBehaviour
     {
         In,
         Out
+    }
+
+    /// <summary>
+    /// A fade still running for the option is stopped first, so an older fade-out cannot hide the
+    /// context after a newer fade-in has shown it.
+    /// </summary>
+    private void RestartFade(MenuOption option, FadeMode fadeMode, bool fadeBG, bool playAnimation)
+    {
+        if (m_RunningFades.TryGetValue(option, out var runningFade) && runningFade != null)
+        {
+            StopCoroutine(runningFade);
+        }
+        m_RunningFades[option] = StartCoroutine(C_FadeMenuOption(option, fadeMode, fadeBG, playAnimation));
     }
 
     /// <summary>

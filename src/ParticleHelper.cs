@@ -29,8 +29,8 @@ public class ParticleHelper
         for (int i = 0; i < numParticles; ++i)
         {
             // This moves the particle by gap / remainingLifetime per fixed step, so the gap closes
-            // as lifetime runs out. A remainingLifetime of 0 gives a division by zero.
-            m_ParticleCache[i].position += (targetPosition - m_ParticleCache[i].position) / m_ParticleCache[i].remainingLifetime * Time.fixedDeltaTime;
+            // as lifetime runs out. With less than one step left the whole gap is closed.
+            m_ParticleCache[i].position += (targetPosition - m_ParticleCache[i].position) * Mathf.Min(1f, Time.fixedDeltaTime / m_ParticleCache[i].remainingLifetime);
         }
         particleSystem.SetParticles(m_ParticleCache, numParticles);
     }

@@ -537,7 +537,7 @@ public class PlayerController : MonoBehaviour {
             if (!ContactInfo.ClosestContactRightPosition.HasValue) {
                 ContactInfo.ClosestContactRightPosition = m_RaycastHits[i].point;
                 ContactInfo.ClosestContactRightNormal = m_RaycastHits[i].normal;
-            } else if (ContactInfo.ClosestContactRightPosition.Value.x < m_RaycastHits[i].point.x) {
+            } else if (ContactInfo.ClosestContactRightPosition.Value.x > m_RaycastHits[i].point.x) {
                 ContactInfo.ClosestContactRightPosition = m_RaycastHits[i].point;
                 ContactInfo.ClosestContactRightNormal = m_RaycastHits[i].normal;
             }
@@ -909,11 +909,11 @@ public class PlayerController : MonoBehaviour {
             var targetShiftPerpendicular = targetShift + perpendicularShift;
 
             m_RaycastHitCount = Physics2D.RaycastNonAlloc(targetShift, perpendicularShift, m_RaycastHits, upDistance, LAYER_MASK_SOLIDS_AND_KILLS);
-            firstValidColliderIndex = GetFirstValidCollider(m_RaycastHits, m_RaycastHitCount, normalShift.y > scalarTolerance);
+            firstValidColliderIndex = GetFirstValidCollider(m_RaycastHits, m_RaycastHitCount, perpendicularShift.y > scalarTolerance);
             if (firstValidColliderIndex.HasValue) {
 
                 if ((LAYER_MASK_KILLS & (1 << m_RaycastHits[firstValidColliderIndex.Value].collider.gameObject.layer)) != 0) {
-                    EventManager.Get().FireEvent(new PlayerDeathEvent());
+                    Die();
                     return;
                 }
 
@@ -1388,7 +1388,7 @@ public class PlayerController : MonoBehaviour {
         }
 
         m_OthDefaultScale = playerData.OthScale;
-        m_OthDashResetScale = m_OthDefaultScale;
+        m_OthDashResetScale = 1;
         m_OthGameObject.transform.localScale = Vector3.one * m_OthDefaultScale;
 
         m_OthRenderer = m_OthGameObject.AddComponent<SpriteRenderer>();

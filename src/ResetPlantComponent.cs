@@ -47,9 +47,11 @@ public class ResetPlantComponent : MonoBehaviour
         {
             Debug.LogError("Could not set level & area for ResetPlant as scene " + gameObject.scene.name + " is not part of levelDataDictionary");
         }
-
-        m_LevelID = levelLevelIDandAreaID.Value.Item1;
-        m_AreaID = levelLevelIDandAreaID.Value.Item2;
+        else
+        {
+            m_LevelID = levelLevelIDandAreaID.Value.Item1;
+            m_AreaID = levelLevelIDandAreaID.Value.Item2;
+        }
     }
 
     public void InitializeBySpawner(AssetDataEntities.ResetPlantVariation variation, float maximumLifetime, Vector2 direction, float speed)

@@ -53,14 +53,16 @@ public class ResetPlantSpawner : MonoBehaviour
         ResetSpawnTimer();
 
         (LevelID, AreaID)? levelAndAreaData = AssetManager.GetAssetData<AssetDataLevels>().GetLevelDataForGameObject(gameObject);
-        // A null result is only logged, and reading .Value below still throws for such a scene.
+        // A null result is only logged and leaves level and area unset.
         if (levelAndAreaData is null)
         {
             Debug.LogError($"Could not set level & area for ResetPlantSpawner as scene {gameObject.scene.name} is not part of levelDataDictionary");
         }
-
-        m_LevelID = levelAndAreaData.Value.Item1;
-        m_AreaID = levelAndAreaData.Value.Item2;
+        else
+        {
+            m_LevelID = levelAndAreaData.Value.Item1;
+            m_AreaID = levelAndAreaData.Value.Item2;
+        }
     }
 
     /// <summary>

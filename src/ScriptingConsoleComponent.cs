@@ -35,6 +35,7 @@ public class ScriptingConsoleComponent : MonoBehaviour
         }
 
         m_SentCommands.Add(text);
+        m_CommandIndex = -1;
         ScriptingManager.Get().CallScriptString(text);
 
         TextField.text = "";

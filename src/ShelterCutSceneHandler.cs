@@ -34,7 +34,12 @@ public class ShelterCutSceneHandler : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D collision)
     {
-        // Any collider entering starts the check; BeginShelterSequence filters the rest.
+        // Only the player starts the check; BeginShelterSequence filters the rest.
+        if (!collision.gameObject.CompareTag("Player"))
+        {
+            return;
+        }
+
         BeginShelterSequence();
     }
 
@@ -52,6 +57,8 @@ public class ShelterCutSceneHandler : MonoBehaviour
             return;
         }
 
+        // Set as the sequence starts, so entering again while it runs starts no second one.
+        m_ShelterAnimationAlreadyPlayed = true;
         StartCoroutine(C_ShelterSequence());
     }
 
@@ -158,7 +165,6 @@ public class ShelterCutSceneHandler : MonoBehaviour
         // ShelterAnimationFinish, called by the animation, releases this wait. If it is never
         // called, the player stays hidden and input stays off.
         yield return new WaitUntil(() => { return !m_ShelterAnimationPlaying; });
-        m_ShelterAnimationAlreadyPlayed = true;
 
         #endregion HideInShelter
 

@@ -36,6 +36,9 @@ public class SoundManager : IManager
     [SerializeField]
     private AudioSource m_SoundRoot; 
 
+    // The latest begin-to-loop switch started on each source.
+    private Dictionary<AudioSource, int> m_QueuedSwitchIDs = new Dictionary<AudioSource, int>();
+
     public static SoundManager Get() //For Levels & Lua
     {
         return (SoundManager)GameCore.Get().GetManager(ManagerType.Sound);
@@ -206,13 +209,16 @@ public class SoundManager : IManager
         // This sets the tag of the GameObject; the end handlers clear it to NotQueued to cancel
         // the pending switch to the loop.
         audioSource.tag = "Queued";
+        int queuedID = m_QueuedSwitchIDs.TryGetValue(audioSource, out int lastQueuedID) ? lastQueuedID + 1 : 0;
+        m_QueuedSwitchIDs[audioSource] = queuedID;
         audioSource.Play();
             
         // Handle looping sounds
         yield return new WaitForSeconds(beginClip.length);
 
-        // If the tag was reset during the start clip, the loop clip is not started.
-        if (!audioSource.CompareTag("Queued")) {
+        // If the tag was reset during the start clip, or the sound was started again meanwhile,
+        // the loop clip is not started.
+        if (!audioSource.CompareTag("Queued") || m_QueuedSwitchIDs[audioSource] != queuedID) {
             yield break; //Queue was resetted
         }
 

@@ -76,6 +76,8 @@ public class StatisticManager : IManager
         EventManager.Get().RemoveListener<SpawnPointReachedEvent>(OnSpawnPointReachedEvent);
         EventManager.Get().RemoveListener<GameplayStartedEvent>(OnGameplayStartedEvent);
         EventManager.Get().RemoveListener<GameplayEndedEvent>(OnGameplayEndedEvent);
+
+        Application.wantsToQuit -= OnApplicationWantsToQuit;
     }
 
     private void InitializeUserData()
@@ -328,8 +330,8 @@ public class StatisticManager : IManager
 
         DebugDrawingInterface.DrawSSText("Time Total", new Vector2(5.0f, 5.0f), Color.white, 14);
         DebugDrawingInterface.DrawSSText("Current Chapter", new Vector2(5.0f, 25.0f), Color.white, 14);
-        DebugDrawingInterface.DrawSSText(totalTime.ToString("hh\\:mm\\:ss"), new Vector2(120.0f, 5.0f), Color.white, 14);
-        DebugDrawingInterface.DrawSSText(areaTime.ToString(@"hh\:mm\:ss"), new Vector2(120.0f, 25.0f), Color.white, 14);
+        DebugDrawingInterface.DrawSSText(((int)totalTime.TotalHours).ToString("00") + totalTime.ToString(@"\:mm\:ss"), new Vector2(120.0f, 5.0f), Color.white, 14);
+        DebugDrawingInterface.DrawSSText(((int)areaTime.TotalHours).ToString("00") + areaTime.ToString(@"\:mm\:ss"), new Vector2(120.0f, 25.0f), Color.white, 14);
     }
 
     public struct LeaderBoardData
@@ -444,10 +446,10 @@ public class StatisticManager : IManager
             new MultipartFormDataSection("deaths_chapter2", data.DeathsChapter2.ToString()),
             new MultipartFormDataSection("deaths_chapter3", data.DeathsChapter3.ToString()),
 
-            new MultipartFormDataSection("time_total", data.TimeTotal.ToString(@"hh\:mm\:ss")),
-            new MultipartFormDataSection("time_chapter1", data.TimeChapter1.ToString(@"hh\:mm\:ss")),
-            new MultipartFormDataSection("time_chapter2", data.TimeChapter2.ToString(@"hh\:mm\:ss")),
-            new MultipartFormDataSection("time_chapter3", data.TimeChapter3.ToString(@"hh\:mm\:ss")),
+            new MultipartFormDataSection("time_total", ((int)data.TimeTotal.TotalHours).ToString("00") + data.TimeTotal.ToString(@"\:mm\:ss")),
+            new MultipartFormDataSection("time_chapter1", ((int)data.TimeChapter1.TotalHours).ToString("00") + data.TimeChapter1.ToString(@"\:mm\:ss")),
+            new MultipartFormDataSection("time_chapter2", ((int)data.TimeChapter2.TotalHours).ToString("00") + data.TimeChapter2.ToString(@"\:mm\:ss")),
+            new MultipartFormDataSection("time_chapter3", ((int)data.TimeChapter3.TotalHours).ToString("00") + data.TimeChapter3.ToString(@"\:mm\:ss")),
         };
 
         UnityWebRequest webRequest = UnityWebRequest.Post("http://www.stats-server.example/plokoth/UploadRun.php", formData);
@@ -464,6 +466,7 @@ public class StatisticManager : IManager
         {
             Debug.Log("Data successfully uploaded, HTTP code = " + webRequest.responseCode + ", answer = " + webRequest.downloadHandler.text);
         }
+        webRequest.Dispose();
 
         m_SentData = true;
 
@@ -531,7 +534,9 @@ public class StatisticManager : IManager
         {
             Debug.LogError("Error trying to get leaderboard data: " + webRequest.error);
             Debug.LogError("Answer: " + webRequest.downloadHandler.text);
+            webRequest.Dispose();
             failureCallback();
+            yield break;
         }
         else
         {
@@ -558,6 +563,7 @@ public class StatisticManager : IManager
             }
 
         }
+        webRequest.Dispose();
         resultCallback(resultData);
     }
 }

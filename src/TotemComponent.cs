@@ -41,14 +41,16 @@ public class TotemComponent : MonoBehaviour
     private void Start()
     {
         (LevelID, AreaID)? levelAndAreaData = AssetManager.GetAssetData<AssetDataLevels>().GetLevelDataForGameObject(gameObject);
-        // A missing scene is only logged; reading .Value afterward still throws.
+        // A missing scene is only logged and leaves level and area unset.
         if (levelAndAreaData is null)
         {
             Debug.LogError($"Could not set level & area for ResetPlantSpawner as scene {gameObject.scene.name} is not part of levelDataDictionary");
         }
-
-        m_LevelID = levelAndAreaData.Value.Item1;
-        m_AreaID = levelAndAreaData.Value.Item2;
+        else
+        {
+            m_LevelID = levelAndAreaData.Value.Item1;
+            m_AreaID = levelAndAreaData.Value.Item2;
+        }
         m_State = TotemState.NoSpirits;
     }
 
@@ -99,11 +101,9 @@ public class TotemComponent : MonoBehaviour
             yield return new WaitForEndOfFrame();
         }
 
-        // Destroy is passed the SpriteRenderer, so it removes that component and leaves the spirit
-        // GameObjects in place.
         foreach (var spirit in m_PlacedSpiritSprites)
         {
-            Destroy(spirit);
+            Destroy(spirit.gameObject);
         }
     }
 

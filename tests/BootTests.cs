@@ -49,5 +49,13 @@ public class BootTests
         Assert.Equal(LevelID.Light_Intro, loadedLevels[0].Level);
         Assert.True(loadedLevels[0].StartGameFromLevel);
         Assert.Equal(new PlayerManager.PlayerSpawnPointData(LevelID.Light_Intro, 0), loadedLevels[0].SpawnPlayerAt);
+
+        // Destroyed, the core is gone and lets go of its input.
+        var pause = core.GetInput().Player.Pause;
+        Object.Destroy(core.gameObject);
+        GameBoot.Run(1);
+        Assert.False(GameCore.Exists());
+        pause.Press();
+        Assert.False(core.IsPaused());
     }
 }

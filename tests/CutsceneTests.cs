@@ -23,6 +23,7 @@ public class CutsceneTests
         });
         var pm = PlayerManager.Get();
         var plo = pc.GetComponentInChildren<SpriteRenderer>();
+        float zoom = (float)EntityTests.F(CameraManager.Get(), "m_ZoomTarget");
         GameBoot.Run(20);
         Assert.False(pc.DashAvailable);
 
@@ -33,11 +34,22 @@ public class CutsceneTests
         Assert.True(pm.RegainDashOnGroundContact);
         Assert.True(pc.DashAvailable);
 
+        // Only the player starts the shelter clip.
+        new GameObject("Other", typeof(Rigidbody2D), typeof(CircleCollider2D)).GetComponent<Rigidbody2D>().MovePosition(new Vector2(-3, 1));
+        GameBoot.Run(3);
+        Assert.True(pm.AcceptPlayerInput);
+
         // Walking into the shelter takes the input away; the clip plays while the player hides.
         var stick = GameCore.Get().GetInput().Player.StickDirection;
         stick.SetValue(Vector2.left);
         GameBoot.RunUntil(() => !pm.AcceptPlayerInput);
         stick.SetValue(Vector2.zero);
+        // Leaving and entering again while the clip runs starts no second one.
+        var inside = pc.transform.position;
+        pc.transform.position = new Vector3(-1, inside.y);
+        GameBoot.Run(2);
+        pc.transform.position = inside;
+        GameBoot.Run(2);
         GameBoot.RunUntil(() => clip.GetBool("startAnimation"));
         GameBoot.Run(10);
         Assert.False(plo.enabled);
@@ -51,8 +63,9 @@ public class CutsceneTests
         GameBoot.RunUntil(() => pm.AcceptPlayerInput);
         Assert.True(plo.enabled);
         Assert.False(pc.DashAvailable);
-        // The clip left the player beside the shelter, at its offset from it.
+        // The clip left the player beside the shelter, at its offset from it, and the zoom as it was.
         Assert.Equal(3f, pc.transform.position.x, 2);
+        Assert.Equal(zoom, (float)EntityTests.F(CameraManager.Get(), "m_ZoomTarget"));
     }
 
     [Fact]

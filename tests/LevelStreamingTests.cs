@@ -54,6 +54,12 @@ public class LevelStreamingTests
 
         player.GetComponent<Rigidbody2D>().MovePosition(new Vector2(30, 0));
         GameBoot.RunUntil(() => log.Contains("LUA: entered"));
+
+        // A second request for a bundle that is still loading waits for that one load.
+        int bundleCallbacks = 0;
+        AssetManager.Get().TryLoadAssetBundleForLevel(LevelID.Dark_Fall, () => ++bundleCallbacks);
+        AssetManager.Get().TryLoadAssetBundleForLevel(LevelID.Dark_Fall, () => ++bundleCallbacks);
+        GameBoot.RunUntil(() => bundleCallbacks == 2);
         Assert.DoesNotContain(log, line => line.Contains("asset bundle"));
     }
 

@@ -96,6 +96,13 @@ public class PlayerTests
         Assert.InRange(dash.y, playerData.DashMaxDistance, playerData.DashMaxDistance + 2 * playerData.DashSpeed);
         Land();
         Assert.True(Player.DashAvailable);
+        // The recharge draws its particles to the orb; with less than a step to live one lands on it.
+        var particles = new GameObject("Particles").AddComponent<ParticleSystem>();
+        particles.SetParticles(new[] { new ParticleSystem.Particle { remainingLifetime = Time.fixedDeltaTime / 4 } });
+        Player.ParticleHelper.DoAttractionStep(particles, Vector3.right);
+        var attracted = new ParticleSystem.Particle[1];
+        particles.GetParticles(attracted);
+        Assert.Equal(Vector3.right, attracted[0].position);
         Manager.RegainDashOnGroundContact = false;
         dash = Dash(new Vector2(-0.28f, 0.28f));
         Assert.Equal(-dash.x, dash.y, 3);
@@ -146,10 +153,11 @@ public class PlayerTests
         GameBoot.RunUntil(() => Player != null);
         Land();
 
-        // Running right enters spawn point 1 (lit), then the kill box behind it.
+        // Running right enters spawn point 1 (lit), then the kill box behind it, which hides the player.
         Input.StickDirection.SetValue(Vector2.right);
         GameBoot.RunUntil(() => !Manager.AcceptPlayerInput);
         Input.StickDirection.SetValue(Vector2.zero);
+        Assert.False(Visible);
         Assert.Equal(1, Assert.Single(reached).Index);
         Assert.Same(reached[0], Manager.GetCurrentPlayerSpawnPoint());
         Assert.NotNull(reached[0].GetComponentInChildren<ParticleSystem>());

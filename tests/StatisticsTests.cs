@@ -235,6 +235,12 @@ public class StatisticsTests : IDisposable
         GameBoot.Run(30);
         Assert.Equal(new[] { false, true, false }, ActiveContexts);
         Assert.Equal(1f, m_Menu.MenuContextLeaderboard.alpha);
+        // Away and back before the fade ends: the older fade-out does not hide it again.
+        m_Menu.SetMenuOption(Option.Controls);
+        GameBoot.Run(3);
+        m_Menu.SetMenuOption(Option.ArcadeMode);
+        GameBoot.Run(30);
+        Assert.Equal(new[] { false, true, false }, ActiveContexts);
         Assert.Equal(new[] { "GET Leaderboard.php" }, m_Server.Requests.Skip(requests).Where(r => r.StartsWith("GET")));
 
         m_Menu.DecrementLeaderboardPage();
@@ -249,6 +255,11 @@ public class StatisticsTests : IDisposable
         m_Menu.DecrementLeaderboardPage();
         GameBoot.RunUntilAnswered(() => Logged("Error trying to get leaderboard data") > 0);
         Assert.Equal("1,/,/,/;2,/,/,/;3,/,/,/;4,/,/,/;5,/,/,/", Rows);
+        // A failed fetch answers through its failure callback alone.
+        int fetched = 0, failed = 0;
+        m_Menu.StartCoroutine(StatisticManager.Get().TryGetLeaderboardData(0, 4, rows => ++fetched, () => ++failed));
+        GameBoot.RunUntilAnswered(() => failed == 1);
+        Assert.Equal(0, fetched);
     }
 
     [Fact]

@@ -176,7 +176,7 @@ public class StatServer
         {
             ranked = m_Runs
                 .Where(r => r.GetValueOrDefault("is_speedrun") == "1" && r.GetValueOrDefault("is_completed") == "1")
-                .Select(r => (ok: TimeSpan.TryParse(r.GetValueOrDefault("time_total"), CultureInfo.InvariantCulture, out TimeSpan t)
+                .Select(r => (ok: TryParseTime(r.GetValueOrDefault("time_total"), out TimeSpan t)
                         & int.TryParse(r.GetValueOrDefault("deaths_total"), NumberStyles.Integer, CultureInfo.InvariantCulture, out int d),
                     time: t, deaths: d, user: r.GetValueOrDefault("user_name", ""), timeText: r.GetValueOrDefault("time_total", "")))
                 .Where(x => x.ok)
@@ -191,6 +191,20 @@ public class StatServer
                 .Append(',').Append(Field(ranked[i].timeText)).Append(';');
         }
         return answer.ToString();
+    }
+
+    /// <summary>A time as the game sends it, hours:mm:ss with the hours counted in full (25:00:00 too).</summary>
+    private static bool TryParseTime(string text, out TimeSpan time)
+    {
+        string[] parts = (text ?? "").Split(':');
+        time = TimeSpan.Zero;
+        if (parts.Length != 3 || !uint.TryParse(parts[0], NumberStyles.None, CultureInfo.InvariantCulture, out uint hours)
+            || !TimeSpan.TryParseExact(parts[1] + ":" + parts[2], @"mm\:ss", CultureInfo.InvariantCulture, out TimeSpan minutesAndSeconds))
+        {
+            return false;
+        }
+        time = TimeSpan.FromHours(hours) + minutesAndSeconds;
+        return true;
     }
 
     /// <summary>The game splits rows on ';' and fields on ','; keep those out of a field.</summary>

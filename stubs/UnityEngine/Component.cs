@@ -105,6 +105,12 @@ namespace UnityEngine
         {
             return EngineLoop.Internal_StartCoroutine(this, routine);
         }
+
+        // Ends the coroutine where it waits; it runs no further.
+        public void StopCoroutine(Coroutine routine)
+        {
+            routine.Finish();
+        }
     }
 
     // World position = parent position + parent rotation * (parent lossyScale * localPosition).
