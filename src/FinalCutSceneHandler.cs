@@ -93,12 +93,12 @@ public class FinalCutSceneHandler : MonoBehaviour
 
         System.TimeSpan t = System.TimeSpan.FromSeconds(StatisticManager.Get().GetTimeTotal());
         // Hours are the total hours, so 90000 seconds (25 h) displays as 25:00:00.
-        var timeText = "<b>Time</b>\nTotal: " + ((int)t.TotalHours).ToString("00") + t.ToString(@"\:mm\:ss") + " \n";
+        var timeText = "<b>Time</b>\nTotal: " + StatisticManager.ToHoursMinutesSeconds(t) + " \n";
         for (int i = 0; i < 3; i++)
         {
             var area = (AreaID)i;
             System.TimeSpan te = System.TimeSpan.FromSeconds(StatisticManager.Get().GetTimeForArea(area));
-            timeText = timeText + "Time Chapter " + (i + 1) + " : " + ((int)te.TotalHours).ToString("00") + te.ToString(@"\:mm\:ss") + "\n";
+            timeText = timeText + "Time Chapter " + (i + 1) + " : " + StatisticManager.ToHoursMinutesSeconds(te) + "\n";
         }
 
         m_TimeText.text = timeText;

@@ -330,8 +330,16 @@ public class StatisticManager : IManager
 
         DebugDrawingInterface.DrawSSText("Time Total", new Vector2(5.0f, 5.0f), Color.white, 14);
         DebugDrawingInterface.DrawSSText("Current Chapter", new Vector2(5.0f, 25.0f), Color.white, 14);
-        DebugDrawingInterface.DrawSSText(((int)totalTime.TotalHours).ToString("00") + totalTime.ToString(@"\:mm\:ss"), new Vector2(120.0f, 5.0f), Color.white, 14);
-        DebugDrawingInterface.DrawSSText(((int)areaTime.TotalHours).ToString("00") + areaTime.ToString(@"\:mm\:ss"), new Vector2(120.0f, 25.0f), Color.white, 14);
+        DebugDrawingInterface.DrawSSText(ToHoursMinutesSeconds(totalTime), new Vector2(120.0f, 5.0f), Color.white, 14);
+        DebugDrawingInterface.DrawSSText(ToHoursMinutesSeconds(areaTime), new Vector2(120.0f, 25.0f), Color.white, 14);
+    }
+
+    /// <summary>
+    /// hh:mm:ss with the hours counted in full, so 90000 seconds (25 h) give 25:00:00.
+    /// </summary>
+    public static string ToHoursMinutesSeconds(TimeSpan time)
+    {
+        return ((int)time.TotalHours).ToString("00") + time.ToString(@"\:mm\:ss");
     }
 
     public struct LeaderBoardData
@@ -446,10 +454,10 @@ public class StatisticManager : IManager
             new MultipartFormDataSection("deaths_chapter2", data.DeathsChapter2.ToString()),
             new MultipartFormDataSection("deaths_chapter3", data.DeathsChapter3.ToString()),
 
-            new MultipartFormDataSection("time_total", ((int)data.TimeTotal.TotalHours).ToString("00") + data.TimeTotal.ToString(@"\:mm\:ss")),
-            new MultipartFormDataSection("time_chapter1", ((int)data.TimeChapter1.TotalHours).ToString("00") + data.TimeChapter1.ToString(@"\:mm\:ss")),
-            new MultipartFormDataSection("time_chapter2", ((int)data.TimeChapter2.TotalHours).ToString("00") + data.TimeChapter2.ToString(@"\:mm\:ss")),
-            new MultipartFormDataSection("time_chapter3", ((int)data.TimeChapter3.TotalHours).ToString("00") + data.TimeChapter3.ToString(@"\:mm\:ss")),
+            new MultipartFormDataSection("time_total", ToHoursMinutesSeconds(data.TimeTotal)),
+            new MultipartFormDataSection("time_chapter1", ToHoursMinutesSeconds(data.TimeChapter1)),
+            new MultipartFormDataSection("time_chapter2", ToHoursMinutesSeconds(data.TimeChapter2)),
+            new MultipartFormDataSection("time_chapter3", ToHoursMinutesSeconds(data.TimeChapter3)),
         };
 
         UnityWebRequest webRequest = UnityWebRequest.Post("http://www.stats-server.example/plokoth/UploadRun.php", formData);
