@@ -62,15 +62,6 @@ public class PlayerController : MonoBehaviour {
     private static GameTicks NO_JUMP = new GameTicks(-1);
     private static GameTicks NO_DASH = NO_JUMP;
 
-    private const int LAYER_MASK_GROUND = 14848;
-    private const int LAYER_MASK_SOLIDS_AND_KILLS = 15872;
-    private const int LAYER_MASK_KILLS = 9216;
-    private const int LAYER_MASK_BACKGROUND = 2048;
-    private const int LAYER_MASK_DASH_SOLIDS = 1536;
-    private const int LAYER_MASK_KILL = 1024;
-    private const int LAYER_MASK_BLOBS = 8192;
-    private const int LAYER_MASK_RESET_PLANT = 32768;
-
     // ---------------------------------------------------------------------------
     // Properties
     // ---------------------------------------------------------------------------
@@ -392,7 +383,7 @@ public class PlayerController : MonoBehaviour {
             return;
         }
 
-        var voidCheckResults = Physics2D.OverlapCircle((transform.position * 1).xy(), Collider.radius * 0.8f, LAYER_MASK_BACKGROUND);
+        var voidCheckResults = Physics2D.OverlapCircle((transform.position * 1).xy(), Collider.radius * 0.8f, (int)CommonLayerMasks.DontCollideDuringDash);
         var isInVoid = voidCheckResults != null;
 
         // Leaving the void mid-dash counts as a fresh grounding, giving one jump back.
@@ -428,20 +419,20 @@ public class PlayerController : MonoBehaviour {
 
         // try ground check downawrds
         m_RaycastHitCount = Physics2D.RaycastNonAlloc(groundCheckStartPosition, Vector2.down, m_RaycastHits, playerData.GroundDetectionDistance,
-                LAYER_MASK_GROUND);
+                (int)CommonLayerMasks.CollideDuringBaseMovementNoKill);
 
         // The centre ray missed, so rays offset left and then right by the check width are tried.
         // This keeps the player grounded on ledge edges.
         if (m_RaycastHitCount == 0) {
             // try check downwards-left
             m_RaycastHitCount = Physics2D.RaycastNonAlloc(groundCheckStartPosition + Vector2.left * Collider.radius * playerData.PlayerGroundAndWallCheckSizeFactor, Vector2.down, m_RaycastHits, playerData.GroundDetectionDistance,
-                    LAYER_MASK_GROUND);
+                    (int)CommonLayerMasks.CollideDuringBaseMovementNoKill);
         }
 
         if (m_RaycastHitCount == 0) {
             // try check downwards-right
             m_RaycastHitCount = Physics2D.RaycastNonAlloc(groundCheckStartPosition + Vector2.right * Collider.radius * playerData.PlayerGroundAndWallCheckSizeFactor, Vector2.down, m_RaycastHits, playerData.GroundDetectionDistance,
-                    LAYER_MASK_GROUND);
+                    (int)CommonLayerMasks.CollideDuringBaseMovementNoKill);
         }
 
 
@@ -512,7 +503,7 @@ public class PlayerController : MonoBehaviour {
         var distance = m_Collider.radius + playerData.MaxWallDistanceForJump;
 
         m_RaycastHitCount = Physics2D.BoxCastNonAlloc(middle, Vector2.one * Collider.radius * playerData.PlayerGroundAndWallCheckSizeFactor, 0, Vector2.left, m_RaycastHits, distance,
-                 LAYER_MASK_GROUND);
+                 (int)CommonLayerMasks.CollideDuringBaseMovementNoKill);
         // Triggers and surfaces steeper than MaxWallAngleDeg from vertical are skipped. On the
         // left the hit with the largest x is kept.
         for (int i = 0; i < m_RaycastHitCount; i++) {
@@ -529,7 +520,7 @@ public class PlayerController : MonoBehaviour {
         }
 
         m_RaycastHitCount = Physics2D.BoxCastNonAlloc(middle, Vector2.one * Collider.radius * playerData.PlayerGroundAndWallCheckSizeFactor, 0, Vector2.right, m_RaycastHits, distance,
-               LAYER_MASK_GROUND);
+               (int)CommonLayerMasks.CollideDuringBaseMovementNoKill);
         for (int i = 0; i < m_RaycastHitCount; i++) {
             if (m_RaycastHits[i].collider.isTrigger) continue;
             if (Vector2.Angle(m_RaycastHits[i].normal, Vector2.left) > playerData.MaxWallAngleDeg) continue;
@@ -831,7 +822,7 @@ public class PlayerController : MonoBehaviour {
 
 
         #region Colission Check
-        m_RaycastHitCount = Physics2D.CircleCastNonAlloc(transform.position, Collider.radius, desiredMove, m_RaycastHits, distance, LAYER_MASK_SOLIDS_AND_KILLS);
+        m_RaycastHitCount = Physics2D.CircleCastNonAlloc(transform.position, Collider.radius, desiredMove, m_RaycastHits, distance, (int)CommonLayerMasks.CollideDuringBaseMovement);
         var normal = desiredMove.normalized;
         var perpendicular = Vector2.Perpendicular(desiredMove.normalized);
 
@@ -868,12 +859,12 @@ public class PlayerController : MonoBehaviour {
         if ((Mathf.Abs(normalShift.x) > scalarTolerance || Mathf.Abs(normalShift.y) > scalarTolerance)) {
             var targetShiftNormal = targetShift + normalShift;
 
-            m_RaycastHitCount = Physics2D.RaycastNonAlloc(targetShift, normalShift, m_RaycastHits, upDistance, LAYER_MASK_SOLIDS_AND_KILLS);
+            m_RaycastHitCount = Physics2D.RaycastNonAlloc(targetShift, normalShift, m_RaycastHits, upDistance, (int)CommonLayerMasks.CollideDuringBaseMovement);
 
             firstValidColliderIndex = GetFirstValidCollider(m_RaycastHits, m_RaycastHitCount, normalShift.y > scalarTolerance);
             if (firstValidColliderIndex.HasValue) {
 
-                if ((LAYER_MASK_KILLS & (1 << m_RaycastHits[firstValidColliderIndex.Value].collider.gameObject.layer)) != 0) {
+                if (((int)CommonLayerMasks.KillDuringBaseMovement & (1 << m_RaycastHits[firstValidColliderIndex.Value].collider.gameObject.layer)) != 0) {
                     Die();
                     return;
                 }
@@ -908,11 +899,11 @@ public class PlayerController : MonoBehaviour {
         if ((Mathf.Abs(perpendicularShift.x) > scalarTolerance || Mathf.Abs(perpendicularShift.y) > scalarTolerance)) {
             var targetShiftPerpendicular = targetShift + perpendicularShift;
 
-            m_RaycastHitCount = Physics2D.RaycastNonAlloc(targetShift, perpendicularShift, m_RaycastHits, upDistance, LAYER_MASK_SOLIDS_AND_KILLS);
+            m_RaycastHitCount = Physics2D.RaycastNonAlloc(targetShift, perpendicularShift, m_RaycastHits, upDistance, (int)CommonLayerMasks.CollideDuringBaseMovement);
             firstValidColliderIndex = GetFirstValidCollider(m_RaycastHits, m_RaycastHitCount, perpendicularShift.y > scalarTolerance);
             if (firstValidColliderIndex.HasValue) {
 
-                if ((LAYER_MASK_KILLS & (1 << m_RaycastHits[firstValidColliderIndex.Value].collider.gameObject.layer)) != 0) {
+                if (((int)CommonLayerMasks.KillDuringBaseMovement & (1 << m_RaycastHits[firstValidColliderIndex.Value].collider.gameObject.layer)) != 0) {
                     Die();
                     return;
                 }
@@ -1015,7 +1006,7 @@ public class PlayerController : MonoBehaviour {
         var distance = desiredMove.magnitude;
 
         //CircleCast!
-        m_RaycastHitCount = Physics2D.CircleCastNonAlloc(transform.position, Collider.radius, desiredMove, m_RaycastHits, distance, LAYER_MASK_DASH_SOLIDS);
+        m_RaycastHitCount = Physics2D.CircleCastNonAlloc(transform.position, Collider.radius, desiredMove, m_RaycastHits, distance, (int)CommonLayerMasks.CollideDuringDashMovement);
         // Dashes pass isUpMovement as true, so hits matching that layer test are always skipped
         // while dashing.
         var firstValidColliderIndex = GetFirstValidCollider(m_RaycastHits, m_RaycastHitCount, isUpMovement: true);
@@ -1035,7 +1026,7 @@ public class PlayerController : MonoBehaviour {
             #region Kill Spikes
             // The position has not moved yet (MovePosition is deferred), so this cast covers the
             // same path as the dash. Every blob crossed this tick is popped.
-            m_RaycastHitCount = Physics2D.CircleCastNonAlloc(transform.position, Collider.radius, desiredMove, m_RaycastHits, distance, LAYER_MASK_BLOBS);
+            m_RaycastHitCount = Physics2D.CircleCastNonAlloc(transform.position, Collider.radius, desiredMove, m_RaycastHits, distance, (int)CommonLayerMasks.Blob);
             for (int i = 0; i < m_RaycastHitCount; i++) {
                 var blobComponent = m_RaycastHits[i].collider.gameObject.GetComponent<BlobComponent>();
                 if (blobComponent == null) {
@@ -1065,7 +1056,7 @@ public class PlayerController : MonoBehaviour {
         Rigidbody.MovePosition(targetShiftPosition);
 
         // While void dashing, touching dash solids kills. Otherwise only the kill layer does.
-        int currentLayers = IsVoidDashing() ? LAYER_MASK_DASH_SOLIDS : LAYER_MASK_KILL;
+        int currentLayers = IsVoidDashing() ? (int)CommonLayerMasks.KillDuringVoidDashMovement : (int)CommonLayerMasks.KillDuringDashMovement;
         var killResults = Physics2D.OverlapCircle(targetShiftPosition, Collider.radius, currentLayers);
 
 
@@ -1079,7 +1070,7 @@ public class PlayerController : MonoBehaviour {
     }
   
     public void CheckResetPlant() {
-        m_ColliderResultCount = Physics2D.OverlapCircleNonAlloc(transform.position, Collider.radius, m_ColliderResults, LAYER_MASK_RESET_PLANT);
+        m_ColliderResultCount = Physics2D.OverlapCircleNonAlloc(transform.position, Collider.radius, m_ColliderResults, (int)CommonLayerMasks.ResetPlant);
         for (int i = 0; i < m_ColliderResultCount; i++) {
             var resetPlantComponent = m_ColliderResults[i].gameObject.GetComponent<ResetPlantComponent>();
             if (resetPlantComponent == null) {
@@ -1218,12 +1209,12 @@ public class PlayerController : MonoBehaviour {
             if (raycastHits[i].collider.isTrigger) continue;
 
             if (isUpMovement) { // Ignore background when moving upwards
-                if (raycastHits[i].collider.gameObject.layer.Equals(12)) continue;
+                if (raycastHits[i].collider.gameObject.layer.Equals((int)GameLayer.Platform)) continue;
             }
 
             // Hits on this layer only count once they are within KillColliderDetectionFactor
             // radii, so distant ones do not block or kill early.
-            if (raycastHits[i].collider.gameObject.layer.Equals(10) && raycastHits[i].distance > Collider.radius * playerData.KillColliderDetectionFactor) continue;
+            if (raycastHits[i].collider.gameObject.layer.Equals((int)GameLayer.AlwaysKill) && raycastHits[i].distance > Collider.radius * playerData.KillColliderDetectionFactor) continue;
 
             if (additionalIsValidFunc != null && !additionalIsValidFunc(raycastHits[i])) continue;
 

@@ -81,7 +81,7 @@ public class ResetPlantComponent : MonoBehaviour
         transform.position += m_Direction.normalized.To3D_Z(0) * m_Speed;
 
         // It checks for collisions with free floating stuff and detonates early if it hits something
-        if (Physics2D.OverlapPointNonAlloc(transform.position, ColliderResults, 15872) > 0)
+        if (Physics2D.OverlapPointNonAlloc(transform.position, ColliderResults, (int)CommonLayerMasks.CollideDuringBaseMovement) > 0)
         {
             return true;
         }
