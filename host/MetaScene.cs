@@ -10,7 +10,7 @@ public static class MetaScene
 {
     public static GameCore Build()
     {
-        Time.fixedDeltaTime = 1.0f / 60.0f;
+        Time.fixedDeltaTime = 1.0f / GameTicks.TICKS_PER_SECOND;
 
         var camera = new GameObject("Main Camera");
         camera.tag = "MainCamera";

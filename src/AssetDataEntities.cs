@@ -14,7 +14,7 @@ public class AssetDataEntities : IAssetDataObject
         /// <summary>
         /// Two sprites for each variation.
         /// </summary>
-        public Sprite[] Sprites = new Sprite[2];
+        public Sprite[] Sprites = new Sprite[(int)BlobState.Count];
     }
 
     [Serializable] public class BlobVisualDictionary : SerializableDictionaryBase<BlobVariation, BlobVariationData> { }
@@ -22,7 +22,7 @@ public class AssetDataEntities : IAssetDataObject
     [Serializable]
     public class ResetPlantVariationData
     {
-        public Sprite[] Sprites = new Sprite[2];
+        public Sprite[] Sprites = new Sprite[(int)ResetPlantState.Count];
     }
 
     [Serializable] public class ResetPlantVisualDictionary : SerializableDictionaryBase<ResetPlantVariation, ResetPlantVariationData> { }

@@ -27,9 +27,7 @@ public class DebugDrawingManager : IManager
     }
     public static DebugDrawingManager Get() //For Levels & Lua
     {
-        // This manager is stored under the CountCoreManagers slot, the same one ManagerFactory
-        // uses.
-        return (DebugDrawingManager)GameCore.Get().GetManager(ManagerType.CountCoreManagers);
+        return (DebugDrawingManager)GameCore.Get().GetManager(ManagerType.DebugDrawing);
     }
 
     public override void Initialize()

@@ -168,7 +168,7 @@ public class DynamicSceneManager : IManager
     {
         // Level IDs 2 to 13 are loaded one after another, each placed at the end marker of the
         // level it links to, so the bounds are measured in chained world positions.
-        for (int i = 2; i < 14; i++)
+        for (int i = (int)LevelID.Light_Intro; i < (int)LevelID.Count; i++)
         {
             LevelID lid = (LevelID)i;
             yield return C_LoadLevelScene(lid, null, false, false, null, true);
@@ -178,7 +178,7 @@ public class DynamicSceneManager : IManager
         AssetDataCamera cameraData = AssetManager.GetAssetData<AssetDataCamera>();
         // One slot per AreaID, 0 to 2. Every area must have at least one marker, because .Value
         // below throws on an empty slot.
-        Rect?[] rects = new Rect?[3];
+        Rect?[] rects = new Rect?[(int)AreaID.Count];
 
         // Iterate over GameObject with level bounds marker
         foreach (var lbm in UnityEngine.Object.FindObjectsOfType<LevelBoundsMarker>())
@@ -222,7 +222,7 @@ public class DynamicSceneManager : IManager
             levelData._LevelDataDictionary[levelAndAread.Value.Item1].generated_SceneBoundsWS = rect;
         }
 
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < (int)AreaID.Count; i++)
         {
             cameraData._ParallaxLayerDictionary[(AreaID)i].generated_AreaBoundsForParallax = rects[i].Value;
         }
@@ -231,7 +231,7 @@ public class DynamicSceneManager : IManager
         yield return new WaitForSeconds(5f);
 
         // Levels are unloaded in reverse order, 13 down to 2, after a fixed delay.
-        for (int i = 13; i >= 2; i--)
+        for (int i = (int)LevelID.Count - 1; i >= (int)LevelID.Light_Intro; i--)
         {
             LevelID lid = (LevelID)i;
             yield return C_UnloadLevelScene(lid, null);

@@ -83,7 +83,7 @@ public class FinalCutSceneHandler : MonoBehaviour
 
         var deathText = "<b>Deaths</b>\nTotal: " + StatisticManager.Get().GetPlayerDeathCounterTotal() + " \n"; 
         // Only area IDs 0 to 2 are shown, labelled chapters 1 to 3.
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < (int)AreaID.Count; i++)
         {
             var area = (AreaID)i;
             deathText = deathText + "Deaths Chapter " + (i + 1) + " : " + StatisticManager.Get().GetPlayerDeathCounterByArea(area) + "\n";
@@ -94,7 +94,7 @@ public class FinalCutSceneHandler : MonoBehaviour
         System.TimeSpan t = System.TimeSpan.FromSeconds(StatisticManager.Get().GetTimeTotal());
         // Hours are the total hours, so 90000 seconds (25 h) displays as 25:00:00.
         var timeText = "<b>Time</b>\nTotal: " + StatisticManager.ToHoursMinutesSeconds(t) + " \n";
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < (int)AreaID.Count; i++)
         {
             var area = (AreaID)i;
             System.TimeSpan te = System.TimeSpan.FromSeconds(StatisticManager.Get().GetTimeForArea(area));

@@ -246,7 +246,7 @@ public class GameCore : MonoBehaviour
     {
         //Initialize only core managers first
         //These managers are required for all other managers to work and hence can only be initialized in a staggered order
-        for (int i = 0; i < 2; ++i)
+        for (int i = 0; i < (int)ManagerType.CountCoreManagers; ++i)
         {
             // Only the first two manager types are created here. Each must report IsInitialized
             // before the next one is created, because later managers depend on them.
@@ -303,7 +303,7 @@ public class GameCore : MonoBehaviour
     private void InitializeNonCoreManagers()
     {
         //Initialize the other managers
-        for (int i = 2; i < (int)ManagerType.Count; ++i)
+        for (int i = (int)ManagerType.CountCoreManagers; i < (int)ManagerType.Count; ++i)
         {
             ManagerType managerType = (ManagerType)i;
             m_Managers[i] = ManagerFactory.CreateManager(managerType);

@@ -37,14 +37,14 @@ public class SceneContext
 	public static SceneContext MetaContext()
 	{
 		int activeID = SceneManager.GetActiveScene().buildIndex;
-		SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(0));
+		SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(DynamicSceneManager.META_SCENE_ID));
 		return new SceneContext(activeID, false);
 	}
 
 	public static SceneContext MenuContext()
 	{
 		int activeID = SceneManager.GetActiveScene().buildIndex;
-		SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(1));
+		SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(DynamicSceneManager.MENU_SCENE_ID));
 		return new SceneContext(activeID, false);
 	}
 

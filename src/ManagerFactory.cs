@@ -16,9 +16,7 @@ public static class ManagerFactory
                 return new AssetManager();
             case ManagerType.DynamicScene:
                 return new DynamicSceneManager();
-            // DebugDrawingManager is created for the CountCoreManagers value; GetManagerID returns
-            // the same value to match.
-            case ManagerType.CountCoreManagers:
+            case ManagerType.DebugDrawing:
                 return new DebugDrawingManager();
             case ManagerType.Scripting:
                 return new ScriptingManager();
@@ -56,7 +54,7 @@ public static class ManagerFactory
         }
 
         if (typeof(T) == typeof(DebugDrawingManager)) {
-            return ManagerType.CountCoreManagers;
+            return ManagerType.DebugDrawing;
         }
 
         if (typeof(T) == typeof(ScriptingManager)) {

@@ -27,7 +27,7 @@ public class StartFromMeta : MonoBehaviour
                 GameCore.s_StartFromLevelSpawnPointID_Overwrite = StartIndex;
             }
 
-            SceneManager.LoadScene(0);
+            SceneManager.LoadScene(DynamicSceneManager.META_SCENE_ID);
         }
 
         enabled = false;
