@@ -108,7 +108,7 @@ public class BlobComponent : MonoBehaviour
         }
 
         // Sprites is indexed by the BlobState value, so its order must follow the enum.
-        m_SpriteRenderer.sprite = (blobVariationData.Sprites[(int)state]);
+        m_SpriteRenderer.sprite = blobVariationData.Sprites[(int)state];
 
         bool bIsDefault = state == BlobState.Default;
         // Only the default state collides and shows its children.

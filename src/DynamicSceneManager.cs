@@ -214,8 +214,7 @@ public class DynamicSceneManager : IManager
             }
             else
             {
-                var r = rect;
-                rects[(int)levelAndAread.Value.Item2] = r;
+                rects[(int)levelAndAread.Value.Item2] = rect;
             }
 
             levelData._LevelDataDictionary[levelAndAread.Value.Item1].generated_SceneRootWS = rootPosition.xy();

@@ -240,11 +240,10 @@ public class MenuHandler : MonoBehaviour
         if (playAnimation)
         {
             float time = 0f;
-            float maxTime = fadeTime;
-            while (time < maxTime)
+            while (time < fadeTime)
             {
                 time += Time.deltaTime;
-                var t = time / maxTime;
+                var t = time / fadeTime;
                 // t can go past 1 on the last frame, because time is added before the ratio is
                 // taken, so lerp can briefly leave the 0..1 range.
                 var lerp = fadeMode == FadeMode.In ? t : 1 - t;
@@ -442,7 +441,7 @@ public class MenuHandler : MonoBehaviour
     public void RandomizeIdle()
     {
         // Rounds a random value from 0 to 1, so the index is 0 or 1, each about half the time.
-        int index = Mathf.RoundToInt(UnityEngine.Random.value * 1f);
+        int index = Mathf.RoundToInt(UnityEngine.Random.value);
         IntroAnimator.SetInteger("idleIndex", index);
     }
 

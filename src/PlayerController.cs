@@ -375,7 +375,7 @@ public class PlayerController : MonoBehaviour {
     }
 
     private Vector2 GetPositionAtColliderPercentage(float colliderSizeFactor) {
-        return (transform.position * 1).xy() - new Vector2(0, Collider.radius * colliderSizeFactor);
+        return transform.position.xy() - new Vector2(0, Collider.radius * colliderSizeFactor);
     }
     private void PerformVoidDashingCheck() {
         if (State.GetState() != PlayerState.Dashing) {
@@ -383,7 +383,7 @@ public class PlayerController : MonoBehaviour {
             return;
         }
 
-        var voidCheckResults = Physics2D.OverlapCircle((transform.position * 1).xy(), Collider.radius * 0.8f, (int)CommonLayerMasks.DontCollideDuringDash);
+        var voidCheckResults = Physics2D.OverlapCircle(transform.position.xy(), Collider.radius * 0.8f, (int)CommonLayerMasks.DontCollideDuringDash);
         var isInVoid = voidCheckResults != null;
 
         // Leaving the void mid-dash counts as a fresh grounding, giving one jump back.
@@ -444,7 +444,7 @@ public class PlayerController : MonoBehaviour {
                 PlayParticleEffect(ParticleEffects.Landing);
             }
 
-            GroundNormal = (Vector2)m_RaycastHits[0].normal;
+            GroundNormal = m_RaycastHits[0].normal;
             SinceLastGrounded = 0;
             GroundedSince += 1;
             HasGroundContact = m_RaycastHits[0].distance < playerData.GroundContactDetectionDistance;
@@ -689,7 +689,7 @@ public class PlayerController : MonoBehaviour {
     public bool CheckDashEndToDistance() {
         var playerData = AssetManager.GetAssetData<AssetDataPlayer>();
 
-        var currentDistanceVector = (transform.position * 1).xy() - DashStartPosition;
+        var currentDistanceVector = transform.position.xy() - DashStartPosition;
         return currentDistanceVector.SqrMagnitude() >= playerData.DashMaxDistance * playerData.DashMaxDistance;
     }
 
@@ -727,7 +727,7 @@ public class PlayerController : MonoBehaviour {
 
         m_Velocity = straightAngleVector * playerData.DashSpeed;
         CurrentDashMode = Input.CreatePlatformKeyPressed ? DashMode.PlattformDash : DashMode.Dash;
-        DashStartPosition = (transform.position * 1).xy();
+        DashStartPosition = transform.position.xy();
         // TakeDash resets SinceDashStart to NO_DASH, so SinceDashStart must be set to 0 after this
         // call, not before.
         TakeDash();
@@ -836,7 +836,7 @@ public class PlayerController : MonoBehaviour {
 
         if (CheatManager.Get().DrawPlayerCollisionCheck) {
             DebugDrawingInterface.DrawPersistentPointBox(middle.To3D_Z(-0.5f), 0.02f, Color.magenta.WithAlpha(0.3f), PlayerManager.Get().GetDebugDrawTickCountForPlayer());
-            DebugDrawingInterface.DrawPersistentCircleXY((transform.position * 1).xy().To3D_Z(-0.5f), Collider.radius, Color.white.WithAlpha(0.3f), PlayerManager.Get().GetDebugDrawTickCountForPlayer());
+            DebugDrawingInterface.DrawPersistentCircleXY(transform.position.xy().To3D_Z(-0.5f), Collider.radius, Color.white.WithAlpha(0.3f), PlayerManager.Get().GetDebugDrawTickCountForPlayer());
             DebugDrawingInterface.DrawPersistentRay(middle.To3D_Z(-0.5f), desiredMove * upDistance, Color.magenta.WithAlpha(0.9f) * 0.6f, authorativeTickTillForceRemoval: PlayerManager.Get().GetDebugDrawTickCountForPlayer());
             DebugDrawingInterface.DrawPersistentRay(middle.To3D_Z(-0.5f), normal * distance, Color.blue.WithAlpha(0.7f) * 0.5f, authorativeTickTillForceRemoval: PlayerManager.Get().GetDebugDrawTickCountForPlayer());
             DebugDrawingInterface.DrawPersistentPointBox((middle + normal * distance).To3D_Z(-0.5f), 0.01f, Color.blue.WithAlpha(0.3f), PlayerManager.Get().GetDebugDrawTickCountForPlayer());
@@ -855,7 +855,7 @@ public class PlayerController : MonoBehaviour {
             DebugDrawingInterface.DrawPersistentPointBox(middle + perpendicularShift, 0.01f, Color.red.WithAlpha(0.3f), PlayerManager.Get().GetDebugDrawTickCountForPlayer());
         }
 
-        Vector2 targetShift = (Vector2)transform.position;
+        Vector2 targetShift = transform.position;
         if ((Mathf.Abs(normalShift.x) > scalarTolerance || Mathf.Abs(normalShift.y) > scalarTolerance)) {
             var targetShiftNormal = targetShift + normalShift;
 
@@ -939,7 +939,7 @@ public class PlayerController : MonoBehaviour {
                 if (CheatManager.Get().DrawPlayerMovementTrail) {
                     DebugDrawingInterface.DrawPersistentLine(transform.position, targetShift.To3D_Z(0), Color.white.WithAlpha(0.4f), DEBUG_PERSISTENT_TICK_COUNT);
                 }
-                var shiftedDiff = targetShift - (transform.position * 1).xy();
+                var shiftedDiff = targetShift - transform.position.xy();
 
                 if (Mathf.Abs(shiftedDiff.x) > vectorTolerance || Mathf.Abs(shiftedDiff.y) > vectorTolerance) {
                     var cameraData = AssetManager.GetAssetData<AssetDataCamera>();
@@ -1013,7 +1013,7 @@ public class PlayerController : MonoBehaviour {
 
         var colissionDetected = firstValidColliderIndex.HasValue;
 
-        Vector2 targetShift = (transform.position * 1).xy() + desiredMove;
+        Vector2 targetShift = transform.position.xy() + desiredMove;
         #endregion
 
         if (!colissionDetected) {
@@ -1047,7 +1047,7 @@ public class PlayerController : MonoBehaviour {
         // On a hit, the dash stops at the circle-cast distance. This puts the circle just touching
         // the surface.
         var distanceValue = m_RaycastHits[firstValidColliderIndex.Value].distance;
-        var targetShiftPosition = (transform.position * 1).xy() + desiredMove.normalized * distanceValue;
+        var targetShiftPosition = transform.position.xy() + desiredMove.normalized * distanceValue;
 
         if (CheatManager.Get().DrawPlayerMovementTrail) {
             DebugDrawingInterface.DrawPersistentLine(transform.position, targetShiftPosition.To3D_Z(0), Color.red.WithAlpha(0.4f), DEBUG_PERSISTENT_TICK_COUNT);
@@ -1093,8 +1093,8 @@ public class PlayerController : MonoBehaviour {
         if (CurrentDashMode == DashMode.PlattformDash) {
             // A platform is created only if the dash covered more than about 0.316 units (squared
             // length above 0.1).
-            if ((DashStartPosition - (transform.position * 1).xy()).sqrMagnitude > 0.1f) {
-                PlayerManager.Get().AddPlatform(new PlatformData(DashStartPosition, (transform.position * 1).xy()));
+            if ((DashStartPosition - transform.position.xy()).sqrMagnitude > 0.1f) {
+                PlayerManager.Get().AddPlatform(new PlatformData(DashStartPosition, transform.position.xy()));
             }
         }
 
@@ -1451,7 +1451,7 @@ public class PlayerController : MonoBehaviour {
         }
 
         if (m_OthMovementState == OthMovementState.WaitForPlo) {
-            var dist = Vector2.SqrMagnitude((Vector2)(transform.position - m_OthGameObject.transform.position));
+            var dist = Vector2.SqrMagnitude(transform.position - m_OthGameObject.transform.position);
             // The squared distance is below 1, meaning the player came within one unit of the orb.
             if (dist < 1) {
                 SetOthMovementState(OthMovementState.FollowPlo);
@@ -1466,7 +1466,7 @@ public class PlayerController : MonoBehaviour {
         if (State.GetState() == PlayerState.Dashing) {
             // Progress is the distance dashed over DashMaxDistance, which is about 0 to 1 and is
             // fed to the scale curve.
-            var dashingProgress = ((transform.position * 1).xy() - DashStartPosition).magnitude / playerData.DashMaxDistance;
+            var dashingProgress = (transform.position.xy() - DashStartPosition).magnitude / playerData.DashMaxDistance;
             var scale = playerData.OthScaleOverDashTime.Evaluate(dashingProgress);
             m_OthRenderer.transform.localScale = Vector3.one * m_OthDefaultScale * scale;
         } else {
@@ -1488,11 +1488,11 @@ public class PlayerController : MonoBehaviour {
 
         float scaleLerpFactor = Mathf.Sign(m_SmoothFacingX) * Mathf.Max(Mathf.Abs(m_SmoothFacingX), 0);
         if (State.GetState() != PlayerState.Dashing) {
-            return (transform.position).xy()
+            return transform.position.xy()
                 + Vector2.up * (playerData.OthTargtOffset.y + Mathf.Sin(Time.time) * playerData.OthUpDownOffsetOverTime)
                 + scaleLerpFactor * Vector2.right * playerData.OthTargtOffset.x;
         } else {
-            return (transform.position).xy()
+            return transform.position.xy()
                 + Vector2.up * (playerData.OthTargtOffsetDashing.y + Mathf.Sin(Time.time) * playerData.OthUpDownOffsetOverTime)
                 + scaleLerpFactor * Vector2.right * playerData.OthTargtOffsetDashing.x;
         }
@@ -1545,7 +1545,7 @@ public class PlayerController : MonoBehaviour {
 
     IEnumerator C_LerpOthTowards(Vector2 targetPosition, float time, Action callback = null) {
 
-        var currentOthPosition = (m_OthGameObject.transform.position * 1).xy();
+        var currentOthPosition = m_OthGameObject.transform.position.xy();
         var currentTime = 0f;
         while (currentTime < time) {
             // This advances by fixedDeltaTime but yields once per frame.
@@ -1615,7 +1615,7 @@ public class PlayerController : MonoBehaviour {
             // Three slots 120° apart on a 0.2 radius circle rotate over time. A fourth spirit
             // lands on the first slot.
             var orbityOffset = new Vector2(Mathf.Cos(index / 3f * Mathf.PI * 2 + Time.time), Mathf.Sin(index / 3f * Mathf.PI * 2 + Time.time)) * 0.2f;
-            Vector2 desiredPosition = (transform.position).xy()
+            Vector2 desiredPosition = transform.position.xy()
                 + scaleLerpFactor * Vector2.right * playerData.KeyTargetOffset.x
                 + orbityOffset;
 
@@ -1632,7 +1632,7 @@ public class PlayerController : MonoBehaviour {
             var playerData = AssetManager.GetAssetData<AssetDataPlayer>();
             float scaleLerpFactor = Mathf.Sign(m_SmoothFacingX) * Mathf.Max(Mathf.Abs(m_SmoothFacingX), 0);
             var orbityOffset = new Vector2(Mathf.Cos(index / 3f * Mathf.PI * 2 + Time.time), Mathf.Sin(index / 3f * Mathf.PI * 2 + Time.time)) * 0.2f;
-            Vector2 desiredPosition = (transform.position).xy() + scaleLerpFactor * Vector2.right * playerData.KeyTargetOffset.x + orbityOffset;
+            Vector2 desiredPosition = transform.position.xy() + scaleLerpFactor * Vector2.right * playerData.KeyTargetOffset.x + orbityOffset;
             keyRenderer.transform.position = desiredPosition.To3D_Z(0);
             index++;
         }

@@ -104,7 +104,7 @@ public class ResetPlantComponent : MonoBehaviour
         }
 
         // Sprites is indexed by the ResetPlantState value, so its order must follow the enum.
-        m_SpriteRenderer.sprite = (resetPlantVariationData.Sprites[(int)state]);
+        m_SpriteRenderer.sprite = resetPlantVariationData.Sprites[(int)state];
 
         bool bIsDefault = state == ResetPlantState.Default;
         m_Collider.enabled = bIsDefault;
