@@ -460,9 +460,9 @@ public class DynamicSceneManager : IManager
         foreach (var kvp in m_SceneRootObjects)
         {
             // Only the menu is excluded here, so any non-menu root counts as a level.
-            bool isMeta = kvp.Key == MENU_SCENE_ID;
-            kvp.Value.SetActive(!isMeta);
-            hasActiveLevel |= !isMeta;
+            bool isMenu = kvp.Key == MENU_SCENE_ID;
+            kvp.Value.SetActive(!isMenu);
+            hasActiveLevel |= !isMenu;
         }
 
         if (!hasActiveLevel)

@@ -180,7 +180,7 @@ public class LuaInterface
                 continue;
             }
 
-            var type2 = type;
+            var delegateType = type;
             // if we have parameters, resolve generic types
             if (parameters.Length != 0 || !isVoid)
             {
@@ -198,11 +198,11 @@ public class LuaInterface
                 {
                     types[i] = parameters[i].ParameterType;
                 }
-                type2 = type.MakeGenericType(types);
+                delegateType = type.MakeGenericType(types);
             }
 
             // assign function as global var that can be called in LUA interpreter
-            m_Script.Globals[identifier] = methodInfo.CreateDelegate(type2);
+            m_Script.Globals[identifier] = methodInfo.CreateDelegate(delegateType);
             MethodNames.Add(identifier);
 
             // log method info

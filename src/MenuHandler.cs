@@ -374,16 +374,16 @@ public class MenuHandler : MonoBehaviour
 
     private System.Collections.IEnumerator C_StartGameCutscene(float fadeTime)
     {
-        float startTime = 0f;
+        float elapsedTime = 0f;
 
         fadeTime = Mathf.Clamp(fadeTime, 0.2f, 3f);
 
-        while (startTime < fadeTime)
+        while (elapsedTime < fadeTime)
         {
             // Advances by fixedDeltaTime and waits for fixed updates, so this fade follows physics
             // steps rather than rendered frames.
-            startTime += Time.fixedDeltaTime;
-            float a = startTime / fadeTime;
+            elapsedTime += Time.fixedDeltaTime;
+            float a = elapsedTime / fadeTime;
             SetMenuAlpha(1 - a);
             yield return new WaitForFixedUpdate();
         }

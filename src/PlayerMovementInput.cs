@@ -106,13 +106,13 @@ public class PlayerMovementInput
     /// </summary>
     public int DebugDraw()
     {
-        var ctrl = PlayerManager.Get();
+        var playerManager = PlayerManager.Get();
         var fontSize = 11;
         // Green marks the frame a press began, red the frame it ended.
-        DebugDrawingInterface.DrawPersistentSSText("Jump: " + JumpKeyPressed.ToString(), 5 * Vector2.right + 25 * Vector2.up, JumpBegin ? Color.green : JumpEnd ? Color.red : Color.white, ctrl.GetDebugDrawTickCountForPlayer(), fontSize);
-        DebugDrawingInterface.DrawPersistentSSText("Dash: " + DashKeyPressed.ToString(), 5 * Vector2.right + 45 * Vector2.up, DashBegin ? Color.green : DashEnd ? Color.red : Color.white, ctrl.GetDebugDrawTickCountForPlayer(), fontSize);
-        DebugDrawingInterface.DrawPersistentSSText("Plat: " + CreatePlatformKeyPressed.ToString(), 5 * Vector2.right + 65 * Vector2.up, Color.white, ctrl.GetDebugDrawTickCountForPlayer(), fontSize);
-        DebugDrawingInterface.DrawPersistentSSText("SDir: " + StickDirection.ToString(), 5 * Vector2.right + 85 * Vector2.up, Color.white, ctrl.GetDebugDrawTickCountForPlayer(), fontSize);
+        DebugDrawingInterface.DrawPersistentSSText("Jump: " + JumpKeyPressed.ToString(), 5 * Vector2.right + 25 * Vector2.up, JumpBegin ? Color.green : JumpEnd ? Color.red : Color.white, playerManager.GetDebugDrawTickCountForPlayer(), fontSize);
+        DebugDrawingInterface.DrawPersistentSSText("Dash: " + DashKeyPressed.ToString(), 5 * Vector2.right + 45 * Vector2.up, DashBegin ? Color.green : DashEnd ? Color.red : Color.white, playerManager.GetDebugDrawTickCountForPlayer(), fontSize);
+        DebugDrawingInterface.DrawPersistentSSText("Plat: " + CreatePlatformKeyPressed.ToString(), 5 * Vector2.right + 65 * Vector2.up, Color.white, playerManager.GetDebugDrawTickCountForPlayer(), fontSize);
+        DebugDrawingInterface.DrawPersistentSSText("SDir: " + StickDirection.ToString(), 5 * Vector2.right + 85 * Vector2.up, Color.white, playerManager.GetDebugDrawTickCountForPlayer(), fontSize);
 
         return 105;
     }

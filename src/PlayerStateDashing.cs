@@ -16,8 +16,8 @@ public class PlayerStateDashing : BasePlayerState
     {       
         bool stateChange = false;
 
-        // A jump ends the dash except during a void dash, and uses buffered jumps so an early
-        // press still counts.
+        // Except during a void dash, a wall jump, with its dash forces, ends the dash; a ground jump
+        // cannot start while dashing.
         if (!m_Player.IsVoidDashing() && m_Player.CheckJump(currentlyDashing: true))
         {
             stateChange = true;
